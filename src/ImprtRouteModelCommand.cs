@@ -1,0 +1,652 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Bentley.CifNET.Formatting;
+using Bentley.CifNET.GeometryModel;
+using Bentley.CifNET.LinearGeometry;
+using Bentley.CifNET.Model;
+using Bentley.CifNET.Objects;
+using Bentley.CifNET.Objects.Data;
+using Bentley.DgnPlatformNET;
+using Bentley.DgnPlatformNET.Elements;
+using Bentley.GeometryNET;
+using milavan.BIMDesign.Core;
+using milavan.BIMDesign.DB;
+using milavan.BIMDesign.ItemType;
+
+using KSJ.PublicFunc.BMData;
+using KSJ.PublicFunc.Util;
+using KSJ.SDK.CivilNet;
+using KSJ.SDK.MstnNet;
+
+namespace milavan.BIMDesign.PreStation
+{
+    /// <summary>
+    /// Command that loads one route's data from the project database, then builds its alignment,
+    /// chainage equations and profile and draws outlines and chainage labels in the plan model.
+    /// </summary>
+    public class ImprtRouteModelCommand : KSJ.SDK.Command.KSJCommand.KSJGeometryCommand
+    {
+        private const string COMMAND_STRING = "EBDPSCmd ImportRouteModel";
+
+        public ImprtRouteModelCommand()
+            : base("ImprtRouteModelCommand")
+        {
+        }
+
+        protected override void OnBeforeRestartCommand()
+        {
+            
+        }
+
+        protected override string KeyIn
+        {
+            get { return COMMAND_STRING; }
+        }
+        
+        public static string KeyInCommand
+        {
+            get { return COMMAND_STRING; }
+        }
+
+        protected override void OnExit()
+        {
+            
+        }
+
+        protected override void ProcessInstallParams(string unparsedParams)
+        {
+            if (string.IsNullOrEmpty(unparsedParams))
+            {
+                return;
+            }
+        }
+
+        /// <summary>
+        /// The command does its work without waiting for user input, so it persists its state and
+        /// exits straight after install.
+        /// </summary>
+        protected override bool OnInstall()
+        {
+            SetPrerequisites(true);
+            PersistForState();
+            Exit();
+            return true;
+        }
+
+        /// <summary>
+        /// Doubles each single quote so the value can sit inside a quoted SQL literal, e.g. O'Neil
+        /// becomes O''Neil. A null input stays null.
+        /// </summary>
+        private static string EscapeSqlValue(string value)
+        {
+            return value == null ? null : value.Replace("'", "''");
+        }
+
+        BMRoute_Data ConverToBMRoute(string route_code)
+        {
+            route route_db = new route();
+
+            // Returns null when the route code is unknown, so callers must check for null before
+            // reading the start data.
+            if (!route_db.Exists(route_code))
+            {
+                return null;
+            }
+
+            route_db.GetModel(route_code);
+
+            BMRoute_Data redata = new BMRoute_Data();
+
+            // Null coordinates, elevation and last straight length fall back to 0. The start
+            // station is copied without a default.
+            redata.StartX = route_db.start_x ?? 0;
+            redata.StartY = route_db.start_y ?? 0;
+            redata.StartStation = route_db.start_station;
+            redata.StartElevation = route_db.start_elevation ?? 0;
+            redata.RoadName = route_db.route_name;
+            redata.LastLength = route_db.last_straight_len ?? 0;
+
+            return redata;
+        }
+
+        List<BMRoute_DlData> ConverToBMRouteDL(string route_code)
+        {
+            List<BMRoute_DlData> redata = new List<BMRoute_DlData>();
+
+            route_dl route_db = new route_dl();
+            // Only rows of this route are returned. The row order is whatever the list query
+            // returns, and it is used unchanged.
+            string order = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
+
+            DataSet ds = route_db.GetList(order);
+
+            if (ds == null || ds.Tables == null || ds.Tables.Count == 0)
+            {
+                return redata;
+            }
+
+            foreach (DataRow item in ds.Tables[0].Rows)
+            {
+                // If "no" does not parse as an integer, _no keeps its default value and the row is
+                // still added.
+                BMRoute_DlData tempdata = new BMRoute_DlData() { _pre_station = item["pre_station"].ToString(), _post_station = item["post_station"].ToString() };
+                int i_temp;
+                if (int.TryParse(item["no"].ToString(), out i_temp))
+                {
+                    tempdata._no = i_temp;
+                }
+                redata.Add(tempdata);
+            }
+
+            return redata;
+        }
+        
+        List<BMRoute_SlopeData> ConverToBMRouteSlope(string route_code)
+        {
+            List<BMRoute_SlopeData> redata = new List<BMRoute_SlopeData>();
+
+            route_slope route_db = new route_slope();
+            string order = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
+
+            DataSet ds = route_db.GetList(order);
+
+            if (ds == null || ds.Tables == null || ds.Tables.Count == 0)
+            {
+                return redata;
+            }
+
+            foreach (DataRow item in ds.Tables[0].Rows)
+            {
+                // Any numeric column that fails to parse keeps its default value instead of
+                // stopping the import.
+                BMRoute_SlopeData tempdata = new BMRoute_SlopeData() { _station = item["station"].ToString() };
+                int i_temp;
+                if (int.TryParse(item["no"].ToString(), out i_temp))
+                {
+                    tempdata._no = i_temp;
+                }
+                double d_temp;
+                if (double.TryParse(item["length"].ToString(), out d_temp))
+                {
+                    tempdata._length = d_temp;
+                }
+                if (double.TryParse(item["radius"].ToString(), out d_temp))
+                {
+                    tempdata._radius = d_temp;
+                }
+                if (double.TryParse(item["slope"].ToString(), out d_temp))
+                {
+                    // The database stores the gradient in percent, and the profile needs a ratio:
+                    // 2.5 becomes 0.025.
+                    tempdata._slope = d_temp / 100;
+                }
+
+                redata.Add(tempdata);
+            }
+
+            return redata;
+        }
+
+        List<BMRoute_JDData> ConverToBMRouteJD(string route_code)
+        {
+            List<BMRoute_JDData> redata = new List<BMRoute_JDData>();
+
+            route_jd route_db = new route_jd();
+            string order = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
+
+            DataSet ds = route_db.GetList(order);
+
+            if (ds == null || ds.Tables == null || ds.Tables.Count == 0)
+            {
+                return redata;
+            }
+
+            foreach (DataRow item in ds.Tables[0].Rows)
+            {
+                BMRoute_JDData tempdata = new BMRoute_JDData() { _curve_dir = item["curve_dir"].ToString() };
+                int i_temp;
+                if (int.TryParse(item["jd_no"].ToString(), out i_temp))
+                {
+                    tempdata._jd_no = i_temp;
+                }
+                double d_temp;
+
+                if (double.TryParse(item["jd_x"].ToString(), out d_temp))
+                {
+                    tempdata._jd_x = d_temp;
+                }
+
+                if (double.TryParse(item["jd_y"].ToString(), out d_temp))
+                {
+                    tempdata._jd_y = d_temp;
+                }
+
+                if (double.TryParse(item["pre_trans_len"].ToString(), out d_temp))
+                {
+                    tempdata._pre_trans_len = d_temp;
+                }
+
+                if (double.TryParse(item["circular_radius"].ToString(), out d_temp))
+                {
+                    tempdata._circular_radius = d_temp;
+                }
+
+                if (double.TryParse(item["circular_len"].ToString(), out d_temp))
+                {
+                    tempdata._circular_len = d_temp;
+                }
+
+                if (double.TryParse(item["post_trans_len"].ToString(), out d_temp))
+                {
+                    tempdata._post_trans_len = d_temp;
+                }
+                redata.Add(tempdata);
+            }
+
+            return redata;
+        }
+
+        protected override void MoveToNextState()
+        {
+        }
+
+        List<tunnel> GetTunnel(string rout_code)
+        {
+            List<tunnel> lis_tunel = new List<tunnel>();
+
+            // Loads every row of the table and filters in memory, so the cost grows with the whole
+            // table, not with this route.
+            foreach (tunnel item in tunnel.GetList(new tunnel().GetList("")))
+            {
+                if (item.route_code == rout_code)
+                {
+                    lis_tunel.Add(item);
+                }
+            }
+            return lis_tunel;
+        }
+
+        List<bridge> GetBridge(string rout_code)
+        {
+            List<bridge> lis_bridge = new List<bridge>();
+
+            foreach (bridge item in bridge.GetList(new bridge().GetList("")))
+            {
+                if (item.route_code == rout_code)
+                {
+                    lis_bridge.Add(item);
+                }
+            }
+            return lis_bridge;
+        }
+
+        List<subgrade> GetSubgrade(string rout_code)
+        {
+            List<subgrade> lis_Subgrade = new List<subgrade>();
+
+            foreach (subgrade item in subgrade.GetList(new subgrade().GetList("")))
+            {
+                if (item.route_code == rout_code)
+                {
+                    lis_Subgrade.Add(item);
+                }
+            }
+            return lis_Subgrade;
+        }
+        
+        /// <summary>
+        /// Filters by project code rather than route code, so the caller passes a project code
+        /// here.
+        /// </summary>
+        List<rail_point> GetChes(string rout_Project_code)
+        {
+            List<rail_point> lis_rail_point = new List<rail_point>();
+
+            foreach (rail_point item in rail_point.GetList(new rail_point().GetList("")))
+            {
+                if (item.project_code == rout_Project_code)
+                {
+                    lis_rail_point.Add(item);
+                }
+            }
+            return lis_rail_point;
+        }
+        
+        List<culvert> GetCulvert(string rout_code)
+        {
+            List<culvert> lis_culvert = new List<culvert>();
+
+            foreach (culvert item in culvert.GetList(new culvert().GetList("")))
+            {
+                if (item.route_code == rout_code)
+                {
+                    lis_culvert.Add(item);
+                }
+            }
+            return lis_culvert;
+        }
+
+        List<tunnel_cavern> GetTunnelCavern(string tunnel_code)
+        {
+            List<tunnel_cavern> lis_tunel = new List<tunnel_cavern>();
+            foreach (tunnel_cavern item in tunnel_cavern.GetList(new tunnel_cavern().GetList("")))
+            {
+                if (item.tunnel_code == tunnel_code)
+                {
+                    lis_tunel.Add(item);
+                }
+            }
+            return lis_tunel;
+        }
+
+        route GetRoute(string route_code)
+        {
+            route route_db = new route();
+
+            if (!route_db.Exists(route_code))
+            {
+                return null;
+            }
+
+            route_db.GetModel(route_code);
+            return route_db;
+        }
+
+        public void ClearGra(DgnModel model = null)
+        {
+            if (model == null)
+            {
+                model = Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel();
+            }
+            // ToList never returns null. Every graphic element in the model is deleted, and the
+            // default is the active model, not the plan model.
+            var list = model.GetGraphicElements().ToList();
+            if (list == null)
+            {
+                return;
+            }
+            for (int i = 0; i < list.Count; i++)
+            {
+                list[i].DeleteFromModel();
+            }
+        }
+
+        public DgnModel GetPlanModel
+        {
+            get
+            {
+                return KSJPresentationEnabler.GetActivePlanModelReference();
+            }
+        }
+
+        public Element Create(LinearEntity2dInPlan linearEntity2DInPlan, double disstart, double disend, double offset, int cor, int weight, string cellname)
+        {
+            // Returns null when the distance range cannot be cut from the alignment. Nothing is
+            // drawn in that case.
+            LinearElement linearelement = ((LinearEntity2d)linearEntity2DInPlan).BaseGeometry.GetPartialByDistances(disstart, disend);
+            if (linearelement == null)
+            {
+                return null;
+            }
+            // Offsetting by +offset and -offset gives the two side lines. The two cross lines
+            // joining their start points and their end points close the outline.
+            LinearElement lu = linearelement.GetOffsetElement(offset);
+            LinearElement rd = linearelement.GetOffsetElement(-offset);
+            Element cell = KSJElementUtil.LinerElementToMS(lu, GetPlanModel);
+            Element road = KSJTwoDElementUtil.CreateLineElement2(lu.StartPoint.Coordinates, rd.StartPoint.Coordinates, GetPlanModel);
+            Element cell2 = KSJElementUtil.LinerElementToMS(rd, GetPlanModel);
+            Element road2 = KSJTwoDElementUtil.CreateLineElement2(lu.EndPoint.Coordinates, rd.EndPoint.Coordinates, GetPlanModel);
+            KSJElementUtil.SetLineWeightColorStyle(cell, weight, cor, -1);
+            KSJElementUtil.SetLineWeightColorStyle(road, weight, cor, -1);
+            KSJElementUtil.SetLineWeightColorStyle(cell2, weight, cor, -1);
+            KSJElementUtil.SetLineWeightColorStyle(road2, weight, cor, -1);
+            // The four elements are grouped in a cell named cellname with its origin at zero, so
+            // their own coordinates position them.
+            return KSJCell.CreateCellElement1(cellname, new List<Element>
+            {
+                cell,
+                road,
+                cell2,
+                road2
+            }, DPoint3d.Zero, false);
+        }
+
+        public class PaiXuData:IComparable
+        {
+            public string Text;
+            public double SartDis;
+            public double EndSid;
+            /// <summary>
+            /// Orders items by StartDis + EndSid, which is twice the midpoint. The method never
+            /// returns 0, and equal sums return -1.
+            /// </summary>
+            public int CompareTo(object obj)
+            {
+                PaiXuData paixu = (PaiXuData)obj;
+                //正序
+                double otherd = paixu.SartDis + paixu.EndSid;
+                if ((SartDis + EndSid - otherd) <= 0)
+                {
+                    return -1;
+                }
+                return 1;
+            }
+        }
+
+        public void CreateDim(string name, DPoint3d pt, DPoint3d sec, string stylename)
+        {
+            // name must look like "label(station)". With no '(' the split has one part, and
+            // reading sz[1] throws.
+            string mc, station;
+
+            SpilteGetNameAndStation(name, out mc, out station);
+            //里程
+            var textstyle = KSJText.GetDgnTextStyleFromName(stylename);
+            var element = KSJApplication.CreateTextElement1(mc, DPoint3d.Zero, DMatrix3d.Identity, textstyle, false);
+            var element2 = KSJApplication.CreateTextElement1(station, DPoint3d.Zero, DMatrix3d.Identity, textstyle, false);
+            var range = DRange3d.NullRange;
+            KSJElement.GetElementRange(element2, ref range);
+            // a is the width of the station text in metres, because the range is in UORs.
+            var a = (range.High.X - range.Low.X) / UnitUtil.UORsPerMeter;
+
+            var c = sec - pt;
+            c.TryNormalize(out c);
+
+            // The leader is 1.5 times the text width plus one metre. For a text 4 m wide the
+            // leader is 7.5 m.
+            sec = DPoint3d.Add(pt, c, (a + 1) * 1.5);
+
+            // The name text stands perpendicular to the leader at its far end. The station text
+            // lies along the leader, starting at its midpoint.
+            element.Rotate(2, DPoint3d.Zero, c.AngleXY.Radians - (Angle.PI.Radians) * 0.5);
+            element2.Rotate(2, DPoint3d.Zero, c.AngleXY.Radians);
+
+            var line = KSJApplication.CreateLineElement1(new List<DPoint3d> { pt, sec });
+            var pt1 = sec;
+            // The midpoint of the leader, where the station text starts.
+            var pt2 = DPoint3d.Add(pt, c, (a + 1) * 1.5/2);
+
+            element.Move(pt1);
+            element2.Move(pt2);
+
+            if (element != null)
+            {
+                element.AddToModel();
+            }
+            if (element2 != null)
+            {
+                element2.AddToModel();
+            }
+            if (line != null)
+            {
+                line.AddToModel();
+            }
+        }
+
+        /// <summary>
+        /// Builds the alignment by adding blocks in list order from the start point and direction.
+        /// Block types other than l, a and s are skipped without error.
+        /// </summary>
+        public LinearElement CreateRoad(List<route_block> jms, DPoint3d satrtPt, double startDir)
+        {
+            KsjJM ksj = new KsjJM(satrtPt, startDir);
+
+            double startLength_l = 0;
+            Hand direction_l = Hand.Right;
+            double startLength_sp = 0;
+            double endLength_sp = 0;
+            bool isStartLinear = true;
+            double jd_r_start = 0;
+
+            for (int i = 0; i < jms.Count; i++)
+            {
+                string type = jms[i].block_type;
+                double curveradius;
+                switch (type)
+                {
+                    case "l":
+                        startLength_l = jms[i].block_length;
+                        ksj.AddLine(startLength_l, -9999, true);
+                        isStartLinear = true;
+                        break;
+                    case "a":
+                        curveradius = Convert.ToDouble(jms[i].block_radius);
+                        startLength_l = jms[i].block_length;
+                        direction_l = jms[i].block_direction == "r" ? Hand.Right : Hand.Left;
+                        ksj.AddArc(curveradius, startLength_l, direction_l, -9999, true);
+                        isStartLinear = false;
+                        // Keeps the radius of the most recent arc. Spirals use it as one of their
+                        // end radii.
+                        jd_r_start = curveradius;
+                        break;
+                    case "s":
+                        // After a line, the spiral runs from radius 0 to the last arc radius.
+                        // After an arc, it runs from that arc's radius down to 0. Before any arc
+                        // has been added, both radii are 0.
+                        if (isStartLinear)
+                        {
+                            startLength_sp = 0;
+                            endLength_sp = jd_r_start;
+                        }
+                        else
+                        {
+                            startLength_sp = jd_r_start;
+                            endLength_sp = 0;
+                        }
+                        startLength_l = jms[i].block_length;
+                        direction_l = jms[i].block_direction == "r" ? Hand.Right : Hand.Left;
+                        ksj.AddSprial(startLength_sp, endLength_sp, startLength_l, direction_l, -9999, true);
+                        break;
+                }
+            }
+
+            return ksj.GetLinearElement();
+        }
+
+        /// <summary>
+        /// Returns the index where the trailing run of digits starts, which is the length of the
+        /// prefix. For "DK100" it returns 2. When the string does not end in a digit it returns the
+        /// full length.
+        /// </summary>
+        public int GetPreAndStation(string str)
+        {
+            int i = str.Length;
+            int temp = 0;
+            for (int m = i - 1; m >= 0; m--)
+            {
+                if (!Char.IsNumber(str[m]))
+                {
+                    break;
+                }
+                temp++;
+            }
+            return i - temp;
+        }
+
+        public void SetDL(LinearEntity2dInPlan planEntity, List<BMRoute_DlData> dl)
+        {
+            KsjDl ksj = new KsjDl(planEntity, this.ActiveObjectSpace);
+            if (planEntity.StationingEntity != null)
+            {
+                var startsta = planEntity.StationingEntity.StartStation;
+            }
+
+            for (int i = 0; i < dl.Count; i++)
+            {
+                // Each station is split into a text prefix and a numeric part. double.Parse throws
+                // when the numeric part is empty or not a number, and that stops the whole
+                // equation import.
+                int prestart = GetPreAndStation(dl[i]._pre_station);
+                int poststart = GetPreAndStation(dl[i]._post_station);
+                string pprestart = dl[i]._pre_station.Substring(0, prestart);
+                string ppoststart = dl[i]._post_station.Substring(0, poststart);
+                string ssprestart = dl[i]._pre_station.Substring(prestart);
+                string ssposstart = dl[i]._post_station.Substring(poststart);
+                double r1 = double.Parse(ssprestart);
+                double r2 = double.Parse(ssposstart);
+                KsjDl.KsjDlData data = new KsjDl.KsjDlData(r1, r2, pprestart, ppoststart);
+                ksj.AddEquation(data);
+            }
+            // The equations are applied once, after all of them have been added.
+            ksj.SetEquation(false, true);
+        }
+
+        public void SetZD(LinearEntity2dInPlan planEntity, IFeatureFactory featureFactory, List<BMRoute_SlopeData> slope, double StartElevation)
+        {
+            List<DPoint3d> pts = new List<DPoint3d>();
+            double ElStart = StartElevation;
+            // The profile starts at distance 0 with the route start elevation.
+            pts.Add(new DPoint3d(0, StartElevation));
+            for (int i = 0; i < slope.Count; i++)
+            {
+                // The vertical-change station is converted to a distance along the alignment, so
+                // the chainage equations must already be set on planEntity.
+                double startsatation = KSJ.PublicFunc.Util.DLUtil.GetDisFromStation(planEntity, slope[i]._station);
+                double radio = slope[i]._radius;
+                // The elevations build on each other: the end elevation is the previous elevation
+                // plus length times gradient. For example, 100 + 500 × 0.02 gives 110.
+                double elend = ElStart + slope[i]._length * slope[i]._slope;
+                // X holds the distance, Y the elevation and Z the vertical curve radius for this
+                // change point.
+                var pt1 = new DPoint3d(startsatation, elend, radio);
+                pts.Add(pt1);
+                ElStart = elend;
+            }
+            ProfileElement profileel = KSJ.PublicFunc.Util.ProfileUtil.CreateProFromSolpeChangePts(pts);
+
+            LongSectionSpace longsection = planEntity.LongSectionSpace;
+            // A longitudinal section space is created when the alignment has none, because the
+            // profile needs one to attach to.
+            if (longsection == null)
+            {
+                longsection = LongSectionSpace.CreateInstance(this.ActiveObjectSpace, planEntity);
+            }
+
+            RoadUtil.SetProfileLinear(planEntity, profileel, longsection, featureFactory, this.ActiveObjectSpace);
+            if (planEntity != null)
+            {
+                ActiveObjectSpace.PersistChanges(planEntity);
+            }
+        }
+
+        List<route_block> ConverToBMRouteJD2(string route_code)
+        {
+            route_block block = new route_block();
+            string sql = null;
+            sql = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
+
+            return route_block.GetList(block.GetList(sql));
+        }
+
+        void SpilteGetNameAndStation(string name, out string mc, out string station)
+        {
+            // Splits on both parentheses, so "A(K1)" gives "A" and "K1". Any text after ')' is
+            // ignored.
+            var sz = name.Split(new char[] { '(', ')' });
+            mc = sz[0];
+            station = sz[1];
+        }
+    }
+}
