@@ -258,7 +258,7 @@ namespace milavan.BIMDesign.PreStation
                     // stays as each model set it.
                     var sa = ls.Find(arg => arg.milavanCode == item.milavanCode);
                     //设置文件是否已创建
-                    item.Created = sa == null;
+                    item.Created = sa != null;
                 }
             }
         }

@@ -218,6 +218,7 @@ namespace milavan.BIMDesign.PreStation
         {
             milavan.BIMDesign.DB.route route = new DB.route();
             route.project_code = projectCode;
+            route.rail_point_code = railPointCode;
             route.route_code = Guid.NewGuid().ToString();
             route.start_elevation = bmRoute.StartElevation;
 

@@ -144,7 +144,7 @@ namespace milavan.BIMDesign.PreStation
                     }
                     return;
                 }
-                NavFileObject fileObject = railpoint.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.车站桥梁);
+                NavFileObject fileObject = railpoint.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.Bridge);
                 if (fileObject == null||string.IsNullOrEmpty(fileObject.milavanCode))
                 {
                     return;
@@ -154,7 +154,7 @@ namespace milavan.BIMDesign.PreStation
             }
             catch (Exception ex)
             {
-                MessageCenter.Instance.ShowErrorMessage("创建路基失败", ex.Message, true);
+                MessageCenter.Instance.ShowErrorMessage("创建桥梁失败", ex.Message, true);
             }
         }
 

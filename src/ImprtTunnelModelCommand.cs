@@ -148,7 +148,7 @@ namespace milavan.BIMDesign.PreStation
                 #region 1、获取断链
                 var stationRoot = ProjectManager.Instance.ActiveRailPoint;
                 if (stationRoot == null) return;
-                var rootdgn = stationRoot.GetNavFileObjectFromActiveDgnFile(CivilTypes.Roadway);
+                var rootdgn = stationRoot.GetNavFileObjectFromActiveDgnFile(CivilTypes.Tunnel);
                 if (rootdgn == null) return;
                 if (string.IsNullOrEmpty(rootdgn.milavanCode)) return;
 
