@@ -252,6 +252,113 @@ namespace milavan.BIMDesign.PreStation
         {
         }
 
+        /// <summary>
+        /// Imports the route of the active route file: its alignment, then the outlines and
+        /// chainage labels of its bridges, tunnels and caverns, subgrades, culverts and of the
+        /// project's rail points.
+        /// </summary>
+        private void PersistForState()
+        {
+            try
+            {
+                var railpoint = UI.ProjectManager.Instance.ActiveRailPoint;
+                if (railpoint == null)
+                {
+                    return;
+                }
+                var node = railpoint.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.Route);
+                if (node == null || string.IsNullOrEmpty(node.milavanCode))
+                {
+                    return;
+                }
+                string route_code = node.milavanCode;
+                route r = GetRoute(route_code);
+                if (r == null)
+                {
+                    return;
+                }
+                ClearGra(GetPlanModel);
+                LinearEntity2dInPlan planEntity = BuildAlignment(route_code, r.route_name);
+
+                List<PaiXuData> labels = new List<PaiXuData>();
+                foreach (bridge item in GetBridge(route_code))
+                {
+                    double dis = DLUtil.GetDisFromStation(planEntity, item.start_station);
+                    CreateOutline(planEntity, labels, item.name, item.start_station, dis, dis + (double)item.length, 6, 3);
+                }
+                foreach (tunnel item in GetTunnel(route_code))
+                {
+                    CreateOutline(planEntity, labels, item.name, item.start_station, DLUtil.GetDisFromStation(planEntity, item.start_station), DLUtil.GetDisFromStation(planEntity, item.end_station), 7, 4);
+                    foreach (tunnel_cavern cavern in GetTunnelCavern(item.tunnel_code))
+                    {
+                        double dis = DLUtil.GetDisFromStation(planEntity, cavern.station);
+                        CreateOutline(planEntity, labels, cavern.name, cavern.station, dis - 5, dis + 5, 12, 5);
+                    }
+                }
+                foreach (subgrade item in GetSubgrade(route_code))
+                {
+                    CreateOutline(planEntity, labels, item.name, item.start_station, DLUtil.GetDisFromStation(planEntity, item.start_station), DLUtil.GetDisFromStation(planEntity, item.end_station), 8, 2);
+                }
+                foreach (culvert item in GetCulvert(route_code))
+                {
+                    double dis = DLUtil.GetDisFromStation(planEntity, item.station);
+                    CreateOutline(planEntity, labels, item.name, item.station, dis - 2, dis + 2, 10, 6);
+                }
+                foreach (rail_point item in GetChes(r.project_code))
+                {
+                    CreateOutline(planEntity, labels, item.rail_point_name, item.start_station, DLUtil.GetDisFromStation(planEntity, item.start_station), DLUtil.GetDisFromStation(planEntity, item.end_station), 15, 1);
+                }
+
+                // 里程标注: in order along the route, alternately on the left and the right.
+                labels.Sort();
+                for (int i = 0; i < labels.Count; i++)
+                {
+                    LinearPoint point = planEntity.BaseGeometry.GetPointAtDistanceOffset((labels[i].SartDis + labels[i].EndSid) / 2, 0);
+                    DPoint3d sec = DPoint3d.Add(point.Coordinates, point.NormalVector, i % 2 == 0 ? 1 : -1);
+                    CreateDim(labels[i].Text, point.Coordinates, sec, "Standard");
+                }
+            }
+            catch (Exception ex)
+            {
+                Bentley.MstnPlatformNET.MessageCenter.Instance.ShowErrorMessage("创建线路失败", ex.Message, true);
+            }
+        }
+
+        /// <summary>
+        /// Builds one route's alignment from its database rows under the given name, replacing an
+        /// alignment of that name: its geometry starts at the route's start point heading for the
+        /// first intersection point, then come its start station, chainage equations and profile.
+        /// Returns null for an unknown route code.
+        /// </summary>
+        public LinearEntity2dInPlan BuildAlignment(string route_code, string roadName)
+        {
+            BMRoute_Data bm = ConverToBMRoute(route_code);
+            if (bm == null)
+            {
+                return null;
+            }
+            BMRoute_JDData jd = ConverToBMRouteJD(route_code).FirstOrDefault(t => t._jd_x != bm.StartX || t._jd_y != bm.StartY);
+            double startDir = jd == null ? 0 : Math.Atan2(jd._jd_y - bm.StartY, jd._jd_x - bm.StartX);
+            LinearElement geometry = CreateRoad(ConverToBMRouteJD2(route_code), new DPoint3d(bm.StartX, bm.StartY, 0), startDir);
+
+            var lineFactory = KSJ.SDK.CivilSystem.Factory.CivilFeatureFactory.GetFeatureFactoryByNameAndDomainClass(ActiveObjectSpace, @"Alignment\Geom_Baseline", typeof(LinearEntity2d));
+            KSJ.SDK.CivilCorridor.LinearEntityTools.DeleteLinearEntity(roadName, ActiveObjectSpace, Model);
+            LinearEntity2dInPlan planEntity = KSJ.SDK.CivilCorridor.LinearEntityTools.CreateLinearEntity(geometry, roadName, lineFactory, ActiveObjectSpace, Model);
+            KSJ.SDK.CivilCorridor.StationEquationTools.SetStartStation(planEntity, bm.StartStation);
+            SetDL(planEntity, ConverToBMRouteDL(route_code));
+            SetZD(planEntity, lineFactory, ConverToBMRouteSlope(route_code), bm.StartElevation);
+            return planEntity;
+        }
+
+        /// <summary>
+        /// Adds the outline of one structure to the plan model and queues its chainage label.
+        /// </summary>
+        private void CreateOutline(LinearEntity2dInPlan planEntity, List<PaiXuData> labels, string name, string station, double disstart, double disend, double offset, int cor)
+        {
+            Create(planEntity, disstart, disend, offset, cor, 2, name)?.AddToModel();
+            labels.Add(new PaiXuData { Text = $"{name}({station})", SartDis = disstart, EndSid = disend });
+        }
+
         List<tunnel> GetTunnel(string rout_code)
         {
             List<tunnel> lis_tunel = new List<tunnel>();
