@@ -31,7 +31,8 @@ namespace Host
             KSJKeyIn.Host = line => Execute(line);
             if (addInAssembly == null)
             {
-                string dir = Path.GetDirectoryName(typeof(KeyinHost).Assembly.Location);
+                // CodeBase is the original folder even when a test runner shadow-copies the assembly.
+                string dir = Path.GetDirectoryName(new Uri(typeof(KeyinHost).Assembly.CodeBase).LocalPath);
                 var assembly = Assembly.LoadFrom(Path.Combine(dir, AddInFileName));
                 Type type = assembly.GetTypes().First(t => t.IsSubclassOf(typeof(AddIn)));
                 addIn = (AddIn)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public,
