@@ -624,18 +624,17 @@ namespace milavan.BIMDesign.PreStation
                         direction_l = jms[i].block_direction == "r" ? Hand.Right : Hand.Left;
                         ksj.AddArc(curveradius, startLength_l, direction_l, -9999, true);
                         isStartLinear = false;
-                        // Keeps the radius of the most recent arc. Spirals use it as one of their
-                        // end radii.
+                        // Keeps the radius of the most recent arc. The spiral after it starts from
+                        // this radius.
                         jd_r_start = curveradius;
                         break;
                     case "s":
-                        // After a line, the spiral runs from radius 0 to the last arc radius.
-                        // After an arc, it runs from that arc's radius down to 0. Before any arc
-                        // has been added, both radii are 0.
+                        // After a line, the spiral runs from radius 0 to the next arc's radius.
+                        // After an arc, it runs from that arc's radius down to 0.
                         if (isStartLinear)
                         {
                             startLength_sp = 0;
-                            endLength_sp = jd_r_start;
+                            endLength_sp = Convert.ToDouble(jms.Skip(i + 1).FirstOrDefault(b => b.block_type == "a")?.block_radius ?? 0);
                         }
                         else
                         {
