@@ -28,23 +28,18 @@ namespace milavan.BIMDesign.Core
         {
             // CodeBase is the original folder even when a test runner shadow-copies the DLL.
             string dir = Path.GetDirectoryName(new Uri(typeof(EBDSystem).Assembly.CodeBase).LocalPath);
-            string file = Path.Combine(dir, FileName);
-            if (!File.Exists(file))
-                file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileName);
             var values = new Dictionary<string, string>();
-            foreach (var line in File.ReadAllLines(file))
+            foreach (var line in File.ReadAllLines(Path.Combine(dir, FileName)))
             {
                 int eq = line.IndexOf('=');
-                if (line.TrimStart().StartsWith("#") || eq < 0) continue;
+                if (line.StartsWith("#") || eq < 0) continue;
                 values[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
             }
-            string Get(string key) => values.TryGetValue(key, out var v) ? v : "";
-            string folder = Path.GetDirectoryName(Path.GetFullPath(file));
-            ConnectionString = Get("ConnectionString");
-            DataPath = Path.GetFullPath(Path.Combine(folder, Get("DataPath")));
-            ProjectsPath = Path.GetFullPath(Path.Combine(folder, Get("ProjectsPath")));
-            ActiveProjectCode = Get("ActiveProjectCode");
-            ActiveRailPointCode = Get("ActiveRailPointCode");
+            ConnectionString = values["ConnectionString"];
+            DataPath = Path.GetFullPath(Path.Combine(dir, values["DataPath"]));
+            ProjectsPath = Path.GetFullPath(Path.Combine(dir, values["ProjectsPath"]));
+            ActiveProjectCode = values["ActiveProjectCode"];
+            ActiveRailPointCode = values["ActiveRailPointCode"];
         }
     }
 }

@@ -18,11 +18,10 @@ namespace milavan.BIMDesign.DB
         /// <summary>The value of a column of this row.</summary>
         internal object this[string column]
         {
-            get => typeof(T).GetField(column)?.GetValue(this);
-            set => typeof(T).GetField(column)?.SetValue(this, value);
+            get => typeof(T).GetField(column).GetValue(this);
+            set => typeof(T).GetField(column).SetValue(this, value);
         }
 
-        /// <summary>The key column's value.</summary>
         internal string Code { get => (string)this[Key]; set => this[Key] = value; }
 
         /// <summary>Rows matching a where-text whose values are parameters @p0, @p1...</summary>
@@ -111,9 +110,7 @@ namespace milavan.BIMDesign.DB
         {
             foreach (var f in Columns)
             {
-                int i = r.Table.Columns.IndexOf(f.Name);
-                if (i < 0) continue;
-                object v = r[i];
+                object v = r[f.Name];
                 Type type = Nullable.GetUnderlyingType(f.FieldType) ?? f.FieldType;
                 f.SetValue(t, v == DBNull.Value ? null : Convert.ChangeType(v, type));
             }

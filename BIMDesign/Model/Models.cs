@@ -59,7 +59,6 @@ namespace milavan.BIMDesign.Model
     public class RouteModel : RowModel<route>
     {
         public RouteModel() { }
-        public RouteModel(string code) : base(code) { }
         protected override string SiteFilter => "rail_point_code = @p0 and track_no is null";
         public override string Name => Row.route_name;
     }
@@ -68,7 +67,6 @@ namespace milavan.BIMDesign.Model
     public class DaoChaModel : RowModel<route>
     {
         public DaoChaModel() { }
-        public DaoChaModel(string code) : base(code) { }
         protected override string SiteFilter => "rail_point_code = @p0 and track_no is not null order by track_no";
         public override string Name => Row.route_name;
     }

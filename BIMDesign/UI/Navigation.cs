@@ -24,11 +24,11 @@ namespace milavan.BIMDesign.UI
         /// <summary>The active site, or null when it is not in rail_point.</summary>
         public NavRailPointObject ActiveRailPoint => NavRailPointObject.Get(ActiveRailPointCode);
 
-        /// <summary>True when the active project is in the project table; else tells the user when prompt is true.</summary>
+        /// <summary>True when the active project is in the project table; else tells the user (every caller prompts).</summary>
         public bool CheckActiveProject(bool prompt)
         {
-            if (!string.IsNullOrEmpty(ActiveProjectCode) && new project().Exists(ActiveProjectCode)) return true;
-            if (prompt) MessageBox.Show($"当前项目【{ActiveProjectCode}】不存在，请在设置文件 {EBDSystem.FileName} 中选择项目。");
+            if (new project().Exists(ActiveProjectCode)) return true;
+            MessageBox.Show($"当前项目【{ActiveProjectCode}】不存在，请在设置文件 {EBDSystem.FileName} 中选择项目。");
             return false;
         }
     }
@@ -53,7 +53,7 @@ namespace milavan.BIMDesign.UI
         public static NavRailPointObject Get(string railPointCode)
         {
             var rp = new rail_point();
-            if (string.IsNullOrEmpty(railPointCode) || !rp.Exists(railPointCode)) return null;
+            if (!rp.Exists(railPointCode)) return null;
             rp.GetModel(railPointCode);
             return new NavRailPointObject(rp);
         }
@@ -63,7 +63,7 @@ namespace milavan.BIMDesign.UI
         public string RailPointName => row.rail_point_name;
         public string StartStation => row.start_station;
         public string EndStation => row.end_station;
-        public RailPointTypes RailPointType => Enum.TryParse(row.rail_point_type, out RailPointTypes t) ? t : RailPointTypes.线路;
+        public RailPointTypes RailPointType => (RailPointTypes)Enum.Parse(typeof(RailPointTypes), row.rail_point_type);
 
         /// <summary>The files recorded at this site for the discipline.</summary>
         public List<NavFileObject> GetNavFileObjectFromCivilType(CivilTypes civilType) =>
@@ -72,11 +72,11 @@ namespace milavan.BIMDesign.UI
 
         /// <summary>The discipline's file that is the host's active design file, or null.</summary>
         public NavFileObject GetNavFileObjectFromActiveDgnFile(CivilTypes civilType) =>
-            Find(civilType, Session.Instance.GetActiveDgnFile()?.GetFileName());
+            Find(civilType, Session.Instance.GetActiveDgnFile().GetFileName());
 
         public bool FileExist(CivilTypes civilType, string filePath) => Find(civilType, filePath) != null;
 
-        NavFileObject Find(CivilTypes civilType, string filePath) => string.IsNullOrEmpty(filePath) ? null :
+        NavFileObject Find(CivilTypes civilType, string filePath) =>
             GetNavFileObjectFromCivilType(civilType).Find(f => string.Equals(Path.GetFullPath(f.GetFullPath()), Path.GetFullPath(filePath), StringComparison.OrdinalIgnoreCase));
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace milavan.BIMDesign.UI
         public void AddCivilItemSubObject(CivilTypes civilType, List<milavanModelBase> models, milavanModelBase createModel)
         {
             string active = null;
-            foreach (var m in models ?? new List<milavanModelBase>())
+            foreach (var m in models)
             {
                 m.AddIfNew(milavanCode);
                 var file = GetNavFileObjectFromCivilType(civilType).Find(f => f.milavanCode == m.milavanCode)
@@ -112,13 +112,13 @@ namespace milavan.BIMDesign.UI
             var row = new nav_file
             {
                 nav_file_code = Guid.NewGuid().ToString(), rail_point_code = milavanCode, civil_type = civilType.ToString(),
-                file_path = Path.Combine(ProjectCode ?? "", milavanCode, name + ".dgn"), milavan_code = code,
+                file_path = Path.Combine(ProjectCode, milavanCode, name + ".dgn"), milavan_code = code,
             };
             if (row.Add() == 0) throw new InvalidOperationException("nav_file: " + row.file_path);
             return new NavFileObject(row);
         }
 
         static string Description(Enum e) =>
-            e.GetType().GetField(e.ToString()).GetCustomAttribute<DescriptionAttribute>()?.Description ?? e.ToString();
+            e.GetType().GetField(e.ToString()).GetCustomAttribute<DescriptionAttribute>().Description;
     }
 }

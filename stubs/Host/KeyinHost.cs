@@ -20,7 +20,7 @@ namespace Host
         public const string AddInFileName = "milavan.BIMDesign.PreStation.dll";
         public const string KeyinPrefix = "EBDPSCmd";
 
-        static Assembly addInAssembly; // loaded and started once per process
+        static Assembly addInAssembly;
         static AddIn addIn;
 
         /// <summary>Opens (or creates) the design file, then loads and starts the add-in found
@@ -29,23 +29,18 @@ namespace Host
         {
             Session.Instance.OpenDesignFile(Path.GetFullPath(designFile));
             KSJKeyIn.Host = line => Execute(line);
-            if (addInAssembly == null)
-            {
-                // CodeBase is the original folder even when a test runner shadow-copies the assembly.
-                string dir = Path.GetDirectoryName(new Uri(typeof(KeyinHost).Assembly.CodeBase).LocalPath);
-                var assembly = Assembly.LoadFrom(Path.Combine(dir, AddInFileName));
-                Type type = assembly.GetTypes().First(t => t.IsSubclassOf(typeof(AddIn)));
-                addIn = (AddIn)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public,
-                    null, new object[] { IntPtr.Zero }, null);
-                addIn.RunAddIn(new string[0]);
-                addInAssembly = assembly;
-            }
+            // CodeBase is the original folder even when a test runner shadow-copies the assembly.
+            string dir = Path.GetDirectoryName(new Uri(typeof(KeyinHost).Assembly.CodeBase).LocalPath);
+            addInAssembly = Assembly.LoadFrom(Path.Combine(dir, AddInFileName));
+            Type type = addInAssembly.GetTypes().First(t => t.IsSubclassOf(typeof(AddIn)));
+            addIn = (AddIn)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { IntPtr.Zero }, null);
+            addIn.RunAddIn(new string[0]);
         }
 
         /// <summary>Runs one line; false when it was EXIT (the file is saved then).</summary>
         public bool Execute(string line)
         {
-            line = line?.Trim() ?? "";
+            line = line.Trim();
             if (line.Length == 0) return true;
             try
             {

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Bentley.CifNET.GeometryModel;
@@ -49,8 +48,8 @@ namespace Bentley.CifNET.Objects
         public void StartTransientMode() { }
         public void PersistTransients() { }
         public void PersistChanges(object obj) { }
-        public object GetObject(ObjectKey key) => key?.Target;
-        public ObjectKey GetObjectKey(object obj) => obj == null ? null : new ObjectKey(obj);
+        public object GetObject(ObjectKey key) => key.Target;
+        public ObjectKey GetObjectKey(object obj) => new ObjectKey(obj);
 
         internal List<CivilFileData> References
         {
@@ -73,7 +72,6 @@ namespace Bentley.CifNET.Objects
 
         internal void AddReference(string path)
         {
-            path = Path.GetFullPath(path);
             if (string.Equals(path, File.GetFileName(), StringComparison.Ordinal) || ReferencePaths.Contains(path)) return;
             ReferencePaths.Add(path);
             var r = LoadReference(path);
@@ -85,13 +83,8 @@ namespace Bentley.CifNET.Objects
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-        /// <summary>The civil state of a file (made empty on first use).</summary>
-        internal static CivilFileData Data(DgnFile file)
-        {
-            if (file == null) return null;
-            if (!(file.CivilData is CivilFileData d)) file.CivilData = d = new CivilFileData(file);
-            return d;
-        }
+        /// <summary>The civil state of a file (set when the file is read).</summary>
+        internal static CivilFileData Data(DgnFile file) => (CivilFileData)file.CivilData;
 
         /// <summary>Called by DgnFile after it read its models; civil is the file's &lt;Civil&gt; element or null.</summary>
         internal static void Load(DgnFile file, XElement civil)
@@ -107,7 +100,8 @@ namespace Bentley.CifNET.Objects
         /// <summary>Called by DgnFile when it saves; the result (or nothing when null) is written under the root.</summary>
         internal static XElement Save(DgnFile file)
         {
-            if (!(file.CivilData is CivilFileData d) || d.Alignments.Count + d.Corridors.Count + d.ReferencePaths.Count == 0) return null;
+            var d = Data(file);
+            if (d.Alignments.Count + d.Corridors.Count + d.ReferencePaths.Count == 0) return null;
             return new XElement("Civil",
                 d.ReferencePaths.Select(p => new XElement("Reference", new XAttribute("Path", p))),
                 d.Alignments.Select(WriteAlignment),
@@ -118,16 +112,16 @@ namespace Bentley.CifNET.Objects
         internal static IObjectSpace ActiveObjectSpace => Data(MstnPlatformNET.Session.Instance.GetActiveDgnFile());
 
         /// <summary>The geometric model of the host's active design file (the commands' Model).</summary>
-        internal static GeometricModel ActiveGeometricModel => Data(MstnPlatformNET.Session.Instance.GetActiveDgnFile())?.Model;
+        internal static GeometricModel ActiveGeometricModel => Data(MstnPlatformNET.Session.Instance.GetActiveDgnFile()).Model;
 
         /// <summary>REFERENCE ATTACH: the alignments of that file become visible by name in the active file.</summary>
-        internal static void AttachReference(string path) => Data(MstnPlatformNET.Session.Instance.GetActiveDgnFile())?.AddReference(path);
+        internal static void AttachReference(string path) => Data(MstnPlatformNET.Session.Instance.GetActiveDgnFile()).AddReference(path);
 
         /// <summary>The key of the alignment nearest to a data point in the active file (with its references), or null.</summary>
         internal static ObjectKey LocateAlignment(DPoint3d point)
         {
             var data = Data(MstnPlatformNET.Session.Instance.GetActiveDgnFile());
-            var nearest = data?.AllAlignments().Where(a => a.BaseGeometry != null)
+            var nearest = data.AllAlignments()
                 .OrderBy(a => a.BaseGeometry.ProjectPointOnPerpendicular(point).Coordinates.DistanceXY(point)).FirstOrDefault();
             return nearest == null ? null : new ObjectKey(nearest);
         }
@@ -135,11 +129,11 @@ namespace Bentley.CifNET.Objects
         // ---- XML ----
         // <Alignment Name= StartStation= StartPrefix=>
         //   <Parts StartX= StartY= Direction=(radians)> <Line Length=/> <Arc Radius= Length= Hand=/>
-        //     <Spiral StartRadius= EndRadius= Length= Hand=/> </Parts>   (or <Points>x,y x,y ...</Points>)
+        //     <Spiral StartRadius= EndRadius= Length= Hand=/> </Parts>
         //   <Equation BackPrefix= Back= AheadPrefix= Ahead=/>...
-        //   <Profile><ChangePoint Distance= Elevation= Radius=/>...</Profile>   (when it has a long section)
+        //   <Profile><ChangePoint Distance= Elevation= Radius=/>...</Profile>
         // </Alignment>
-        // <Corridor Name= Alignment= Sweeps=> <Drop Library= Template= Start= End= Interval=/>...
+        // <Corridor Name= Alignment=> <Drop Library= Template= Start= End= Interval=/>...
         //   <Surface Name= ElementId= Class=/>... </Corridor>
 
         static string F(double v) => v.ToString("R", Inv);
@@ -150,17 +144,13 @@ namespace Bentley.CifNET.Objects
             var g = a.BaseGeometry;
             var st = a.StationingEntity;
             var x = new XElement("Alignment", new XAttribute("Name", a.Name ?? ""),
-                new XAttribute("StartStation", F(st.StartStation)), new XAttribute("StartPrefix", st.StartPrefix ?? ""));
-            if (g?.Parts != null)
-                x.Add(new XElement("Parts", new XAttribute("StartX", F(g.Start.X)), new XAttribute("StartY", F(g.Start.Y)),
-                    new XAttribute("Direction", F(g.Direction)), g.Parts.Select(WritePart)));
-            else if (g != null)
-                x.Add(new XElement("Points", string.Join(" ", g.Points.Select(p => F(p.X) + "," + F(p.Y)))));
-            x.Add(st.Equations.Select(e => new XElement("Equation", new XAttribute("BackPrefix", e.BackPrefix ?? ""),
-                new XAttribute("Back", F(e.Back)), new XAttribute("AheadPrefix", e.AheadPrefix ?? ""), new XAttribute("Ahead", F(e.Ahead)))));
-            if (a.LongSectionSpace != null)
-                x.Add(new XElement("Profile", (a.LongSectionSpace.Profile?.ChangePoints ?? new List<DPoint3d>()).Select(p =>
-                    new XElement("ChangePoint", new XAttribute("Distance", F(p.X)), new XAttribute("Elevation", F(p.Y)), new XAttribute("Radius", F(p.Z))))));
+                new XAttribute("StartStation", F(st.StartStation)), new XAttribute("StartPrefix", st.StartPrefix));
+            x.Add(new XElement("Parts", new XAttribute("StartX", F(g.Start.X)), new XAttribute("StartY", F(g.Start.Y)),
+                new XAttribute("Direction", F(g.Direction)), g.Parts.Select(WritePart)));
+            x.Add(st.Equations.Select(e => new XElement("Equation", new XAttribute("BackPrefix", e.BackPrefix),
+                new XAttribute("Back", F(e.Back)), new XAttribute("AheadPrefix", e.AheadPrefix), new XAttribute("Ahead", F(e.Ahead)))));
+            x.Add(new XElement("Profile", a.LongSectionSpace.Profile.ChangePoints.Select(p =>
+                new XElement("ChangePoint", new XAttribute("Distance", F(p.X)), new XAttribute("Elevation", F(p.Y)), new XAttribute("Radius", F(p.Z))))));
             return x;
         }
 
@@ -179,11 +169,9 @@ namespace Bentley.CifNET.Objects
         {
             var a = new LinearEntity2dInPlan { Name = (string)x.Attribute("Name") };
             a.StationingEntity.StartStation = D(x, "StartStation");
-            a.StationingEntity.StartPrefix = (string)x.Attribute("StartPrefix") ?? "";
+            a.StationingEntity.StartPrefix = (string)x.Attribute("StartPrefix");
             var parts = x.Element("Parts");
-            var points = x.Element("Points");
-            if (parts != null)
-                a.BaseGeometry = LinearElement.FromParts(new DPoint3d(D(parts, "StartX"), D(parts, "StartY")), D(parts, "Direction"),
+            a.BaseGeometry = LinearElement.FromParts(new DPoint3d(D(parts, "StartX"), D(parts, "StartY")), D(parts, "Direction"),
                     parts.Elements().Select(p => new AlignmentPart
                     {
                         Kind = p.Name.LocalName == "Arc" ? 'a' : p.Name.LocalName == "Spiral" ? 's' : 'l',
@@ -192,39 +180,34 @@ namespace Bentley.CifNET.Objects
                         R2 = D(p, "EndRadius"),
                         Hand = (string)p.Attribute("Hand") == "Left" ? Hand.Left : Hand.Right,
                     }).ToList());
-            else if (points != null)
-                a.BaseGeometry = new LinearElement(points.Value.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
-                    .Select(t => t.Split(',')).Select(v => new DPoint3d(double.Parse(v[0], Inv), double.Parse(v[1], Inv))).ToList());
             a.StationingEntity.Equations = x.Elements("Equation").Select(e => new StationEquation
             {
-                BackPrefix = (string)e.Attribute("BackPrefix") ?? "", Back = D(e, "Back"),
-                AheadPrefix = (string)e.Attribute("AheadPrefix") ?? "", Ahead = D(e, "Ahead"),
+                BackPrefix = (string)e.Attribute("BackPrefix"), Back = D(e, "Back"),
+                AheadPrefix = (string)e.Attribute("AheadPrefix"), Ahead = D(e, "Ahead"),
             }).ToList();
-            var profile = x.Element("Profile");
-            if (profile != null)
-                LongSectionSpace.CreateInstance(null, a).Profile = new ProfileElement(profile.Elements("ChangePoint")
-                    .Select(p => new DPoint3d(D(p, "Distance"), D(p, "Elevation"), D(p, "Radius"))));
+            LongSectionSpace.CreateInstance(null, a).Profile = new ProfileElement(x.Element("Profile").Elements("ChangePoint")
+                .Select(p => new DPoint3d(D(p, "Distance"), D(p, "Elevation"), D(p, "Radius"))));
             return a;
         }
 
         static XElement WriteCorridor(Corridor c) => new XElement("Corridor",
-            new XAttribute("Name", c.Name ?? ""), new XAttribute("Alignment", c.AlignmentName ?? ""), new XAttribute("Sweeps", c.Sweeps),
-            c.Drops.Select(d => new XElement("Drop", new XAttribute("Library", d.LibraryPath ?? ""), new XAttribute("Template", d.TemplateName ?? ""),
+            new XAttribute("Name", c.Name ?? ""), new XAttribute("Alignment", c.AlignmentName ?? ""),
+            c.Drops.Select(d => new XElement("Drop", new XAttribute("Library", d.LibraryPath), new XAttribute("Template", d.TemplateName ?? ""),
                 new XAttribute("Start", F(d.Start)), new XAttribute("End", F(d.End)), new XAttribute("Interval", d.Interval))),
             c.SurfaceEntityNameSet.Items.Select(s => new XElement("Surface", new XAttribute("Name", s.Name ?? ""),
                 new XAttribute("ElementId", s.ElementId), new XAttribute("Class", s.GeometryClass))));
 
         static Corridor ReadCorridor(XElement x, CivilFileData data)
         {
-            var c = new Corridor { Name = (string)x.Attribute("Name"), AlignmentName = (string)x.Attribute("Alignment"), Data = data, Sweeps = (int?)x.Attribute("Sweeps") ?? 0 };
+            var c = new Corridor { Name = (string)x.Attribute("Name"), AlignmentName = (string)x.Attribute("Alignment"), Data = data };
             c.Drops.AddRange(x.Elements("Drop").Select(d => new TemplateDrop
             {
-                Corridor = c, LibraryPath = (string)d.Attribute("Library"), TemplateName = (string)d.Attribute("Template"),
-                Start = D(d, "Start"), End = D(d, "End"), Interval = (int?)d.Attribute("Interval") ?? 10,
+                LibraryPath = (string)d.Attribute("Library"), TemplateName = (string)d.Attribute("Template"),
+                Start = D(d, "Start"), End = D(d, "End"), Interval = (int)d.Attribute("Interval"),
             }));
             c.SurfaceEntityNameSet.Items.AddRange(x.Elements("Surface").Select(s => new MeshSurfaceEntity
             {
-                Name = (string)s.Attribute("Name"), DgnModel = data.PlanModel, ElementId = (long?)s.Attribute("ElementId") ?? 0,
+                Name = (string)s.Attribute("Name"), DgnModel = data.PlanModel, ElementId = (long)s.Attribute("ElementId"),
                 GeometryClass = (string)s.Attribute("Class") == "Construction" ? GeometryClass.Construction : GeometryClass.Primary,
             }));
             return c;

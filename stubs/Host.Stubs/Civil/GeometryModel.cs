@@ -42,14 +42,14 @@ namespace Bentley.CifNET.GeometryModel
         public LinearElement BaseGeometry { get; internal set; }
     }
 
-    /// <summary>A horizontal alignment: plan geometry, stationing and (when set) its profile.</summary>
+    /// <summary>A horizontal alignment: plan geometry, stationing and its profile.</summary>
     public class LinearEntity2dInPlan : LinearEntity2d
     {
         public StationingEntity StationingEntity { get; } = new StationingEntity();
         public LongSectionSpace LongSectionSpace { get; internal set; }
 
-        /// <summary>Profile elevation at a distance along (0 without a profile).</summary>
-        internal double ElevationAt(double distance) => LongSectionSpace?.Profile?.ElevationAt(distance) ?? 0;
+        /// <summary>Profile elevation at a distance along.</summary>
+        internal double ElevationAt(double distance) => LongSectionSpace.Profile.ElevationAt(distance);
     }
 
     /// <summary>A station equation: where the back station is reached, stationing goes on from the ahead station.</summary>
@@ -76,13 +76,13 @@ namespace Bentley.CifNET.GeometryModel
         {
             var list = new List<Region>();
             double d = 0, s = StartStation;
-            string p = StartPrefix ?? "";
+            string p = StartPrefix;
             foreach (var eq in Equations)
             {
                 list.Add(new Region { D = d, S = s, End = eq.Back, P = p });
                 d += eq.Back - s;
                 s = eq.Ahead;
-                p = eq.AheadPrefix ?? "";
+                p = eq.AheadPrefix;
             }
             list.Add(new Region { D = d, S = s, End = double.PositiveInfinity, P = p });
             return list;
@@ -148,14 +148,13 @@ namespace Bentley.CifNET.GeometryModel
     /// <summary>The vertical space of an alignment; it holds the alignment's profile.</summary>
     public class LongSectionSpace
     {
-        internal LinearEntity2dInPlan Plan;
         internal ProfileElement Profile;
 
         /// <summary>Makes the long-section space of the alignment (it becomes plan.LongSectionSpace).</summary>
         public static LongSectionSpace CreateInstance(IObjectSpace os, LinearEntity2dInPlan plan)
         {
-            var space = new LongSectionSpace { Plan = plan };
-            if (plan != null) plan.LongSectionSpace = space;
+            var space = new LongSectionSpace();
+            plan.LongSectionSpace = space;
             return space;
         }
     }
@@ -177,24 +176,13 @@ namespace Bentley.CifNET.GeometryModel
     {
         internal DgnModel DgnModel;
         internal long ElementId;
-        internal Element Mesh => DgnModel?.FindElementById((ElementId)ElementId);
+        internal Element Mesh => DgnModel.FindElementById((ElementId)ElementId);
     }
 
     public class MeshSurfaceEntity : SurfaceEntity
     {
         /// <summary>Replaces the surface's mesh points by those of the given mesh.</summary>
-        public void AssignGeometry(MeshElement mesh)
-        {
-            var pts = mesh?.Header?.Point ?? new List<DPoint3d>();
-            var e = Mesh;
-            if (e == null)
-            {
-                e = Element.CreateMesh(DgnModel, pts);
-                e.AddToModel();
-                ElementId = (long)e.ElementId;
-            }
-            else e.Points = pts.ToList();
-        }
+        public void AssignGeometry(MeshElement mesh) => Mesh.Points = mesh.Header.Point.ToList();
     }
 
     /// <summary>A corridor along an alignment: template drops swept into named mesh surfaces.</summary>
@@ -202,15 +190,9 @@ namespace Bentley.CifNET.GeometryModel
     {
         internal CivilFileData Data;
         internal string AlignmentName;
-        LinearEntity2dInPlan alignment;
+        internal LinearEntity2dInPlan Alignment;   // set on a new corridor: only new corridors are swept
         internal readonly List<TemplateDrop> Drops = new List<TemplateDrop>();
         internal int Sweeps;   // drops and transitions swept so far: the surface name suffix
-
-        internal LinearEntity2dInPlan Alignment
-        {
-            get => alignment ?? (alignment = Data?.FindAlignment(AlignmentName));
-            set => alignment = value;
-        }
 
         /// <summary>
         /// Sweeps each component of template "from" between two distances along the alignment,
@@ -220,9 +202,9 @@ namespace Bentley.CifNET.GeometryModel
         /// </summary>
         internal void Sweep(ITLTemplate from, ITLTemplate to, double start, double end, int interval)
         {
-            var align = Alignment ?? throw new InvalidOperationException("Corridor " + Name + ": alignment " + AlignmentName + " not found");
+            var align = Alignment;
             if (end < start) { var t = start; start = end; end = t; }
-            double step = interval > 0 ? interval : 10;
+            double step = interval;
             var stations = new List<double>();
             for (double d = start; d < end - 1e-6; d += step) stations.Add(d);
             stations.Add(end);

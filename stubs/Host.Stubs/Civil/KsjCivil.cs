@@ -51,13 +51,13 @@ namespace KSJ.SDK.CivilSystem.ITL
             t.Points.AddRange(x.Elements("Point").Select(p => new ITLPoint
             {
                 name = (string)p.Attribute("Name"),
-                x = double.Parse((string)p.Attribute("X") ?? "0", inv),
-                y = double.Parse((string)p.Attribute("Y") ?? "0", inv),
+                x = double.Parse((string)p.Attribute("X"), inv),
+                y = double.Parse((string)p.Attribute("Y"), inv),
             }));
             t.Components.Component.AddRange(x.Elements("Component").Select(c => new ITLComponent
             {
                 name = (string)c.Attribute("Name"),
-                Vertex = ((string)c.Attribute("Vertices") ?? "").Split(new[] { ' ', ',', ';', '\t' }, StringSplitOptions.RemoveEmptyEntries)
+                Vertex = ((string)c.Attribute("Vertices")).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(v => new ITLVertex { name = v }).ToList(),
             }));
             return t;
@@ -90,14 +90,11 @@ namespace KSJ.SDK.CivilSystem.ITL
 
 namespace KSJ.SDK.CivilSystem.Factory
 {
-    /// <summary>A named feature definition; the stand-in only keeps its name and class.</summary>
+    /// <summary>A named feature definition; nothing is read from it.</summary>
     public class CivilFeatureFactory : IFeatureFactory
     {
-        internal string Name;
-        internal Type DomainClass;
-
         public static CivilFeatureFactory GetFeatureFactoryByNameAndDomainClass(IObjectSpace os, string featureName, Type domainClass)
-            => new CivilFeatureFactory { Name = featureName, DomainClass = domainClass };
+            => new CivilFeatureFactory();
     }
 }
 
@@ -108,9 +105,8 @@ namespace KSJ.SDK.CivilCorridor
         /// <summary>A new, empty corridor of that name along the alignment, in the model's file.</summary>
         public static Corridor NewCorridor(LinearEntity2dInPlan alignment, string corridorName, IObjectSpace os, GeometricModel model)
         {
-            var data = model?.Data ?? (CivilFileData)os;
-            var c = new Corridor { Name = corridorName, Data = data, AlignmentName = alignment?.Name, Alignment = alignment };
-            data.Corridors.Add(c);
+            var c = new Corridor { Name = corridorName, Data = model.Data, AlignmentName = alignment.Name, Alignment = alignment };
+            model.Data.Corridors.Add(c);
             return c;
         }
 
@@ -139,19 +135,19 @@ namespace KSJ.SDK.CivilCorridor
     public static class LinearEntityTools
     {
         /// <summary>The alignment of that name in the model's file or its references; null when none.</summary>
-        public static LinearEntity2d GetLinearEntityFromName(string name, GeometricModel model) => model?.Data.FindAlignment(name);
+        public static LinearEntity2d GetLinearEntityFromName(string name, GeometricModel model) => model.Data.FindAlignment(name);
 
         /// <summary>Creates an alignment of that name with the given plan geometry in the model's file (start station 0 until set).</summary>
         public static LinearEntity2dInPlan CreateLinearEntity(LinearElement geometry, string name, IFeatureFactory featureFactory, IObjectSpace os, GeometricModel model)
         {
             var a = new LinearEntity2dInPlan { Name = name, BaseGeometry = geometry };
-            (model?.Data ?? (CivilFileData)os).Alignments.Add(a);
+            model.Data.Alignments.Add(a);
             return a;
         }
 
         /// <summary>Removes the alignments of that name from the model's file (not from its references).</summary>
         public static void DeleteLinearEntity(string name, IObjectSpace os, GeometricModel model)
-            => (model?.Data ?? (CivilFileData)os).Alignments.RemoveAll(a => a.Name == name);
+            => model.Data.Alignments.RemoveAll(a => a.Name == name);
     }
 
     public static class StationEquationTools
@@ -194,8 +190,7 @@ namespace KSJ.SDK.CivilNet
         public void AddSprial(double startRadius, double endRadius, double length, Hand direction, double unused, bool flag)
             => parts.Add(new AlignmentPart { Kind = 's', R1 = startRadius, R2 = endRadius, Length = length, Hand = direction });
 
-        public LinearElement GetLinearElement()
-            => LinearElement.FromParts(start, direction, parts.Select(p => new AlignmentPart { Kind = p.Kind, Length = p.Length, R1 = p.R1, R2 = p.R2, Hand = p.Hand }).ToList());
+        public LinearElement GetLinearElement() => LinearElement.FromParts(start, direction, parts);
     }
 
     /// <summary>Station equations of an alignment: added one by one, then set on it.</summary>
@@ -211,7 +206,7 @@ namespace KSJ.SDK.CivilNet
         /// <summary>Replaces the alignment's station equations by the added ones.</summary>
         public void SetEquation(bool flag1, bool flag2)
             => plan.StationingEntity.Equations = data.Select(d => new StationEquation
-            { Back = d.BackStation, Ahead = d.AheadStation, BackPrefix = d.BackPrefix ?? "", AheadPrefix = d.AheadPrefix ?? "" }).ToList();
+            { Back = d.BackStation, Ahead = d.AheadStation, BackPrefix = d.BackPrefix, AheadPrefix = d.AheadPrefix }).ToList();
 
         public class KsjDlData
         {
@@ -229,8 +224,8 @@ namespace KSJ.SDK.CivilNet
     {
         public static DgnModel GetActivePlanModelReference() => Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel();
 
-        /// <summary>The mesh element of a surface's key; null for other objects.</summary>
-        public static Element GetElementByObjectKey(ObjectKey key) => (key?.Target as SurfaceEntity)?.Mesh;
+        /// <summary>The mesh element of a surface's key.</summary>
+        public static Element GetElementByObjectKey(ObjectKey key) => ((SurfaceEntity)key.Target).Mesh;
     }
 }
 
@@ -238,7 +233,7 @@ namespace KSJ.SDK.MstnNet
 {
     public static class AlignmentUtil
     {
-        public static LinearEntity2d GetPlanEntityOfRoad(string roadName, GeometricModel model, bool flag) => model?.Data.FindAlignment(roadName);
+        public static LinearEntity2d GetPlanEntityOfRoad(string roadName, GeometricModel model, bool flag) => model.Data.FindAlignment(roadName);
 
         /// <summary>The plan point at distance and offset (positive to the right), at the profile's elevation there.</summary>
         public static DPoint3d GetPointAtThreeDSpace(LinearEntity2dInPlan alignment, double distanceAlong, double offset)
@@ -253,11 +248,10 @@ namespace KSJ.SDK.MstnNet
         /// <summary>Removes the corridors of that name from the model's file, with their surfaces.</summary>
         public static void DeleteCorridor(LinearEntity2dInPlan alignment, string corridorName, IObjectSpace os, GeometricModel model)
         {
-            var data = model?.Data ?? (CivilFileData)os;
-            foreach (var c in data.Corridors.Where(c => c.Name == corridorName).ToList())
+            foreach (var c in model.Data.Corridors.Where(c => c.Name == corridorName).ToList())
             {
                 c.DeleteSurfaces();
-                data.Corridors.Remove(c);
+                model.Data.Corridors.Remove(c);
             }
         }
 
@@ -288,6 +282,6 @@ namespace KSJ.SDK.MstnCommon.RoadwayDesigner
     {
         /// <summary>All alignments visible in the model's file (its own, then its references').</summary>
         public static List<LinearEntity2dInPlan> GetLinearEntity2dInPlans(GeometricModel model, IObjectSpace os, bool flag)
-            => model?.Data.AllAlignments().ToList() ?? new List<LinearEntity2dInPlan>();
+            => model.Data.AllAlignments().ToList();
     }
 }

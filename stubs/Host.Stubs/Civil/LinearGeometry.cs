@@ -26,7 +26,7 @@ namespace Bentley.CifNET.LinearGeometry
         internal Hand Hand;
         // Filled when the parts are laid out: plan position and heading (radians) at both ends.
         internal DPoint3d StartPoint, EndPoint;
-        internal double StartHeading, EndHeading, StartDistance;
+        internal double StartHeading, EndHeading;
     }
 
     /// <summary>
@@ -41,10 +41,9 @@ namespace Bentley.CifNET.LinearGeometry
         internal double Direction;              // start heading, radians counter-clockwise from X
         internal List<AlignmentPart> Parts;     // null for a points-only element
 
-        internal LinearElement(List<DPoint3d> points, double direction = 0)
+        internal LinearElement(List<DPoint3d> points, double direction)
         {
             Points = points.Select(p => new DPoint3d(p.X, p.Y, 0)).ToList();
-            if (Points.Count == 0) Points.Add(DPoint3d.Zero);
             Start = Points[0];
             Direction = direction;
             Dist = new double[Points.Count];
@@ -55,10 +54,10 @@ namespace Bentley.CifNET.LinearGeometry
         internal static LinearElement FromParts(DPoint3d start, double direction, List<AlignmentPart> parts)
         {
             var pts = new List<DPoint3d> { new DPoint3d(start.X, start.Y, 0) };
-            double x = start.X, y = start.Y, h = direction, s = 0;
+            double x = start.X, y = start.Y, h = direction;
             foreach (var part in parts)
             {
-                part.StartPoint = new DPoint3d(x, y, 0); part.StartHeading = h; part.StartDistance = s;
+                part.StartPoint = new DPoint3d(x, y, 0); part.StartHeading = h;
                 double k1 = Curvature(part.Kind == 'l' ? 0 : part.R1), k2 = Curvature(part.Kind == 's' ? part.R2 : part.Kind == 'a' ? part.R1 : 0);
                 double sign = part.Hand == Hand.Left ? 1 : -1, L = Math.Max(0, part.Length);
                 int n = part.Kind == 'l' ? 1 : Math.Max(1, (int)Math.Ceiling(L));
@@ -72,7 +71,6 @@ namespace Bentley.CifNET.LinearGeometry
                     pts.Add(new DPoint3d(x, y, 0));
                 }
                 h = HeadingAt(h, sign, k1, k2, L, L);
-                s += L;
                 part.EndPoint = new DPoint3d(x, y, 0); part.EndHeading = h;
             }
             return new LinearElement(pts, direction) { Start = new DPoint3d(start.X, start.Y, 0), Parts = parts };
@@ -98,14 +96,12 @@ namespace Bentley.CifNET.LinearGeometry
             return Math.Max(0, Math.Min(Points.Count - 2, i));
         }
 
-        /// <summary>Unit tangent of segment i (the start heading when the element has no length).</summary>
+        /// <summary>Unit tangent of segment i (the start heading for a single point, i = -1).</summary>
         DVector3d Tangent(int i)
         {
-            if (i >= 0 && (Points[i + 1] - Points[i]).TryNormalize(out var t) && Dist[i + 1] > Dist[i]) return new DVector3d(t.X, t.Y, 0);
-            // A zero-length segment: take the nearest segment with length, else the start heading.
-            for (int j = 0; j < Points.Count - 1; j++)
-                if (Dist[j + 1] > Dist[j]) { (Points[j + 1] - Points[j]).TryNormalize(out var u); return new DVector3d(u.X, u.Y, 0); }
-            return new DVector3d(Math.Cos(Direction), Math.Sin(Direction), 0);
+            if (i < 0) return new DVector3d(Math.Cos(Direction), Math.Sin(Direction), 0);
+            (Points[i + 1] - Points[i]).TryNormalize(out var t);
+            return t;
         }
 
         static DVector3d RightNormal(DVector3d t) => new DVector3d(t.Y, -t.X, 0);
@@ -125,12 +121,10 @@ namespace Bentley.CifNET.LinearGeometry
         /// <summary>The foot of the perpendicular from point (plan) on the element: the nearest one, the end segments extended.</summary>
         public LinearPoint ProjectPointOnPerpendicular(DPoint3d point)
         {
-            if (Points.Count < 2) return GetPointAtDistanceOffset(0, 0);
             double best = double.MaxValue, bestD = 0;
             for (int i = 0; i < Points.Count - 1; i++)
             {
                 double len = Dist[i + 1] - Dist[i];
-                if (len <= 0) continue;
                 var t = Tangent(i);
                 double u = (point.X - Points[i].X) * t.X + (point.Y - Points[i].Y) * t.Y;
                 if (i > 0) u = Math.Max(0, u);
@@ -163,7 +157,6 @@ namespace Bentley.CifNET.LinearGeometry
                 // Vertex normal: the mean of the normals of the segments that meet there.
                 var n1 = RightNormal(Tangent(Math.Max(0, Math.Min(Points.Count - 2, i - 1))));
                 var n2 = RightNormal(Tangent(Math.Max(0, Math.Min(Points.Count - 2, i))));
-                if (Points.Count < 2) n1 = n2 = RightNormal(Tangent(-1));
                 (n1 + n2).TryNormalize(out var n);
                 pts.Add(DPoint3d.Add(Points[i], n, offset));
             }
@@ -182,7 +175,6 @@ namespace Bentley.CifNET.LinearGeometry
         internal double ElevationAt(double distance)
         {
             var c = ChangePoints;
-            if (c.Count == 0) return 0;
             if (c.Count == 1) return c[0].Y;
             int i = 0;
             while (i < c.Count - 2 && distance > c[i + 1].X) i++;

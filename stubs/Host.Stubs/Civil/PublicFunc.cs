@@ -44,7 +44,7 @@ namespace KSJ.PublicFunc.BMData
 
     public static class ExportBMRoute_Data
     {
-        /// <summary>Reads an alignment back into route data (empty lists and a header with zeros for null).</summary>
+        /// <summary>Reads an alignment back into route data.</summary>
         public static void GetExportBMRoute_Data(LinearEntity2dInPlan alignment, IObjectSpace os, out BMRoute_Data route,
             out List<BMRoute_JDData> jd, out List<BMRoute_DlData> dl, out List<BMRoute_SlopeData> slope)
         {
@@ -52,18 +52,17 @@ namespace KSJ.PublicFunc.BMData
             jd = new List<BMRoute_JDData>();
             dl = new List<BMRoute_DlData>();
             slope = new List<BMRoute_SlopeData>();
-            if (alignment == null) return;
             var inv = CultureInfo.InvariantCulture;
             var st = alignment.StationingEntity;
             var g = alignment.BaseGeometry;
-            var profile = alignment.LongSectionSpace?.Profile?.ChangePoints ?? new List<DPoint3d>();
+            var profile = alignment.LongSectionSpace.Profile.ChangePoints;
 
             route.RoadName = alignment.Name;
-            route.StartX = g?.Start.X ?? 0;
-            route.StartY = g?.Start.Y ?? 0;
+            route.StartX = g.Start.X;
+            route.StartY = g.Start.Y;
             route.StartStation = StationingEntity.FormatStation(st.StartPrefix, st.StartStation);
             route.StartElevation = alignment.ElevationAt(0);
-            var last = g?.Parts?.LastOrDefault();
+            var last = g.Parts.LastOrDefault();
             route.LastLength = last != null && last.Kind == 'l' ? last.Length : 0;
 
             int no = 0;
@@ -87,7 +86,7 @@ namespace KSJ.PublicFunc.BMData
                 });
             }
 
-            if (g?.Parts != null) jd.AddRange(Curves(g.Parts));
+            jd.AddRange(Curves(g.Parts));
         }
 
         /// <summary>
@@ -144,7 +143,6 @@ namespace KSJ.PublicFunc.Util
 
     public static class UnitUtil
     {
-        /// <summary>Units of resolution per metre: 1 in the stand-in.</summary>
         public static double UORsPerMeter => 1;
     }
 
@@ -152,10 +150,6 @@ namespace KSJ.PublicFunc.Util
     {
         /// <summary>Gives the alignment the profile, in its long-section space.</summary>
         public static void SetProfileLinear(LinearEntity2dInPlan plan, ProfileElement profile, LongSectionSpace space, IFeatureFactory featureFactory, IObjectSpace os)
-        {
-            space = space ?? LongSectionSpace.CreateInstance(os, plan);
-            space.Profile = profile;
-            plan.LongSectionSpace = space;
-        }
+            => space.Profile = profile;
     }
 }

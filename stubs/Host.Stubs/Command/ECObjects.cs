@@ -1,5 +1,5 @@
 // Stand-in for the host's EC property model and its property pane: a command's tool settings
-// as named properties, with the extended types (converter, browse editor) a command attaches.
+// as named properties; the extended types (converter, browse editor) a command attaches change nothing here.
 using System;
 using System.Collections.Generic;
 using Bentley.ECObjects.Instance;
@@ -10,13 +10,8 @@ namespace Bentley.ECObjects.Schema
     /// <summary>A property of an EC instance.</summary>
     public interface IECProperty { }
 
-    /// <summary>Stand-in property: its name and the extended type set on it.</summary>
-    internal class ECProperty : IECProperty
-    {
-        internal ECProperty(string name) { Name = name; }
-        internal string Name { get; }
-        internal ECInstance ExtendedType { get; set; }
-    }
+    /// <summary>Stand-in property (the host shows no property pane, so nothing is kept on it).</summary>
+    internal class ECProperty : IECProperty { }
 }
 
 namespace Bentley.ECObjects.Instance
@@ -33,19 +28,14 @@ namespace Bentley.ECObjects.Instance
         IECProperty Property { get; }
     }
 
-    /// <summary>Stand-in instance: a name and its properties; an unknown name gives null.</summary>
+    /// <summary>Stand-in instance: its properties by name.</summary>
     internal class ECInstance : IECInstance
     {
         readonly Dictionary<string, ECPropertyValue> values = new Dictionary<string, ECPropertyValue>();
-        internal ECInstance(string name) { Name = name; }
-        internal string Name { get; }
-        internal Type TypeConverter { get; set; }
-        internal Type UIEditor { get; set; }
 
-        public IECPropertyValue this[string propertyName] =>
-            values.TryGetValue(propertyName, out var v) ? v : null;
+        public IECPropertyValue this[string propertyName] => values[propertyName];
 
-        internal void AddProperty(string name) => values[name] = new ECPropertyValue(new ECProperty(name));
+        internal void AddProperty(string name) => values[name] = new ECPropertyValue(new ECProperty());
     }
 
     internal class ECPropertyValue : IECPropertyValue
@@ -57,26 +47,22 @@ namespace Bentley.ECObjects.Instance
 
 namespace Bentley.ECObjects.UI
 {
-    /// <summary>Extended types: a named type carrying a type converter and a WinForms editor.</summary>
+    /// <summary>Extended types (converter, WinForms editor) for the property pane; the host shows no pane, so they change nothing.</summary>
     public static class ECPropertyPane
     {
-        public static IECInstance CreateExtendedType(string name) => new ECInstance(name);
+        public static IECInstance CreateExtendedType(string name) => new ECInstance();
 
-        public static void SetExtendedTypeTypeConverter(IECInstance extendedType, Type converterType) =>
-            ((ECInstance)extendedType).TypeConverter = converterType;
+        public static void SetExtendedTypeTypeConverter(IECInstance extendedType, Type converterType) { }
 
-        public static void SetExtendedTypeWinFormUIEditor(IECInstance extendedType, Type editorType) =>
-            ((ECInstance)extendedType).UIEditor = editorType;
+        public static void SetExtendedTypeWinFormUIEditor(IECInstance extendedType, Type editorType) { }
 
-        public static void SetExtendedType(IECProperty property, IECInstance extendedType) =>
-            ((ECProperty)property).ExtendedType = (ECInstance)extendedType;
+        public static void SetExtendedType(IECProperty property, IECInstance extendedType) { }
     }
 
     /// <summary>The control that shows a command's tool settings (the host prints them instead).</summary>
     public class ECInstanceDisplayControlBase
     {
-        internal ECInstanceDisplayControlBase(IECInstance instance) { Instance = instance; }
-        internal IECInstance Instance { get; }
+        internal ECInstanceDisplayControlBase() { }
     }
 
     public interface IECPresentationFilter { }

@@ -8,7 +8,6 @@ namespace Bentley.CifNET.Objects
     [Flags]
     public enum EntryDescriptorUIFeatures
     {
-        None = 0,
         TypeSpecificButton = 1,
         Locatable = 2,
         Lockable = 4,
@@ -17,14 +16,9 @@ namespace Bentley.CifNET.Objects
     /// <summary>A named entry of a command.</summary>
     public class ParameterEntryDescriptor
     {
-        internal ParameterEntryDescriptor(string name, string displayLabel)
-        {
-            Name = name;
-            DisplayLabel = displayLabel;
-        }
+        internal ParameterEntryDescriptor(string name) { Name = name; }
 
         internal string Name { get; }
-        internal string DisplayLabel { get; }
 
         /// <summary>Sets the value from host text; false when the text does not fit.</summary>
         internal virtual bool SetText(string text) => false;
@@ -34,7 +28,7 @@ namespace Bentley.CifNET.Objects
 
     public class StringEntryDescriptor : ParameterEntryDescriptor
     {
-        internal StringEntryDescriptor(string name, string displayLabel, string value) : base(name, displayLabel) { Value = value; }
+        internal StringEntryDescriptor(string name, string value) : base(name) { Value = value; }
 
         public string Value { get; internal set; }
 
@@ -44,17 +38,15 @@ namespace Bentley.CifNET.Objects
 
     public class BoolEntryDescriptor : ParameterEntryDescriptor
     {
-        internal BoolEntryDescriptor(string name, string displayLabel, bool value) : base(name, displayLabel) { Value = value; }
+        internal BoolEntryDescriptor(string name, bool value) : base(name) { Value = value; }
 
         public bool Value { get; internal set; }
 
-        /// <summary>Accepts true/false (any case) and 1/0.</summary>
+        /// <summary>Accepts true/false (any case).</summary>
         internal override bool SetText(string text)
         {
-            text = text.Trim();
-            if (bool.TryParse(text, out bool b)) Value = b;
-            else if (text == "1" || text == "0") Value = text == "1";
-            else return false;
+            if (!bool.TryParse(text, out bool b)) return false;
+            Value = b;
             return true;
         }
 
@@ -64,12 +56,10 @@ namespace Bentley.CifNET.Objects
     /// <summary>An entry holding an object the user locates with a data point.</summary>
     public class ObjectEntryDescriptor : ParameterEntryDescriptor
     {
-        internal ObjectEntryDescriptor(string name, object criteria) : base(name, name) { Criteria = criteria; }
+        internal ObjectEntryDescriptor(string name) : base(name) { }
 
         /// <summary>Null until the host locates an object.</summary>
         public ObjectKey ObjectKey { get; internal set; }
-
-        internal object Criteria { get; }
 
         internal override string Text => ObjectKey == null ? "(none)" : "(located)";
     }

@@ -2,7 +2,6 @@
 // host drives (install, tool settings, data points, exit), the browse editor and selection criteria.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing.Design;
 using System.Linq;
 using Bentley.CifNET.GeometryModel;
@@ -37,13 +36,12 @@ namespace KSJ.SDK.Command.KSJCommand
         bool waitingForPoint;
         ObjectEntryDescriptor locateEntry; // set while SelectSingleObject waits
 
-        /// <summary>The command that is running now, or null.</summary>
         internal static KSJGeometryCommand Running { get; private set; }
 
         protected KSJGeometryCommand(string commandName)
         {
             CommandName = commandName;
-            properties = new ECInstance(commandName);
+            properties = new ECInstance();
         }
 
         internal string CommandName { get; }
@@ -58,7 +56,7 @@ namespace KSJ.SDK.Command.KSJCommand
 
         /// <summary>The tool settings control over the command's properties.</summary>
         protected virtual ECInstanceDisplayControlBase CreateUIControl(IECPresentationFilter filter, IECContextMenuProvider menuProvider) =>
-            new ECInstanceDisplayControlBase(properties);
+            new ECInstanceDisplayControlBase();
 
         protected IObjectSpace ActiveObjectSpace => CivilStore.ActiveObjectSpace;
         protected GeometricModel Model => CivilStore.ActiveGeometricModel;
@@ -70,17 +68,8 @@ namespace KSJ.SDK.Command.KSJCommand
         {
             Running?.Exit();
             Running = this;
-            bool installed = false;
-            try
-            {
-                ProcessInstallParams("");
-                installed = OnInstall();
-            }
-            finally
-            {
-                if (!installed && Running == this) Running = null;
-            }
-            if (!installed) return;
+            ProcessInstallParams("");
+            OnInstall();
             if (Running == this && entries.Count > 0)
             {
                 CreateUIControl(null, null);
@@ -101,13 +90,13 @@ namespace KSJ.SDK.Command.KSJCommand
         }
 
         protected StringEntryDescriptor AddStringEntry(string name, string displayLabel, StringEntry defaultValue, EntryDescriptorUIFeatures features) =>
-            Add(new StringEntryDescriptor(name, displayLabel, defaultValue?.Value ?? ""));
+            Add(new StringEntryDescriptor(name, defaultValue.Value));
 
         protected BoolEntryDescriptor AddBoolEntry(string name, string displayLabel, BoolEntry defaultValue, EntryDescriptorUIFeatures features) =>
-            Add(new BoolEntryDescriptor(name, displayLabel, defaultValue?.Value ?? false));
+            Add(new BoolEntryDescriptor(name, defaultValue.Value));
 
         protected ObjectEntryDescriptor AddObjectEntry(string name, AlignmentWithProfileCriteria criteria) =>
-            Add(new ObjectEntryDescriptor(name, criteria));
+            Add(new ObjectEntryDescriptor(name));
 
         T Add<T>(T entry) where T : ParameterEntryDescriptor
         {
@@ -174,11 +163,6 @@ namespace KSJ.SDK.Command.TypeEditor
     public class KSJPropertyUITypeEditor : UITypeEditor
     {
         public virtual string OnBrowseButton(string currentValue) => currentValue;
-
-        public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context) => UITypeEditorEditStyle.Modal;
-
-        public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) =>
-            OnBrowseButton(value as string);
     }
 }
 

@@ -8,10 +8,6 @@ namespace KSJ.SDK.MstnNet
         /// <summary>Set by the host program: runs one key-in line.</summary>
         internal static Action<string> Host;
 
-        public static void KeyIn(string keyin)
-        {
-            if (Host != null) Host(keyin);
-            else Console.WriteLine("unknown key-in: " + keyin);
-        }
+        public static void KeyIn(string keyin) => Host(keyin);
     }
 }

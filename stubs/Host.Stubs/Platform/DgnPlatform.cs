@@ -1,17 +1,14 @@
 // Stand-in for the host's design-file platform (Bentley.DgnPlatformNET): design files (the
 // stand-in's own XML), their models, element ids and element types.
-using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Bentley.DgnPlatformNET.Elements;
-using Bentley.GeometryNET;
 
 namespace Bentley.DgnPlatformNET
 {
-    public enum DgnFileOpenMode { ReadOnly, ReadWrite }
+    public enum DgnFileOpenMode { ReadWrite }
 
     public enum MSElementType { CellHeader, Line, LineString, Text, SharedCell, MeshHeader }
 
@@ -23,21 +20,16 @@ namespace Bentley.DgnPlatformNET
         public static explicit operator long(ElementId id) => id.Value;
         public static explicit operator ElementId(long v) => new ElementId(v);
         public static explicit operator ElementId(ulong v) => new ElementId((long)v);
-        public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
     }
 
-    /// <summary>A text style; the stand-in keeps its name and text height (metres).</summary>
-    public class DgnTextStyle
-    {
-        public string Name { get; internal set; }
-        public double Height { get; internal set; } = 1.0;
-    }
+    /// <summary>A text style; the stand-in's texts are 1 m high whatever the style.</summary>
+    public class DgnTextStyle { }
 
     /// <summary>A model of a design file: an ordered list of graphic elements.</summary>
     public class DgnModel
     {
-        public string ModelName { get; internal set; }
-        public bool Is3d { get; internal set; }
+        public string ModelName { get; }
+        public bool Is3d { get; }
         internal DgnFile File;
         internal readonly List<Element> Elements = new List<Element>();
 
@@ -87,18 +79,17 @@ namespace Bentley.DgnPlatformNET
                 root = XDocument.Load(file.path).Root;
                 foreach (var xm in root.Elements("Model"))
                 {
-                    var m = new DgnModel(file, (string)xm.Attribute("Name") ?? "Default", (bool?)xm.Attribute("Is3d") ?? true);
+                    var m = new DgnModel(file, (string)xm.Attribute("Name"), (bool)xm.Attribute("Is3d"));
                     foreach (var xe in xm.Elements("Element")) m.Elements.Add(Element.FromXml(xe, m));
                     file.Models.Add(m);
                 }
             }
             if (file.Models.Count == 0) file.Models.Add(new DgnModel(file, "Default", true));
-            // Ids stay unique per file: missing ids and duplicates get new ones.
+            // Elements read without an id get new ones.
             var all = file.Models.SelectMany(m => m.Elements).ToList();
             file.NextId = all.Count == 0 ? 1 : all.Max(e => e.Id) + 1;
-            var seen = new HashSet<long>();
             foreach (var e in all)
-                if (e.Id <= 0 || !seen.Add(e.Id)) { e.Id = file.NextId++; seen.Add(e.Id); }
+                if (e.Id == 0) e.Id = file.NextId++;
             Bentley.CifNET.Objects.CivilStore.Load(file, root?.Element("Civil"));
             return file;
         }
@@ -111,8 +102,7 @@ namespace Bentley.DgnPlatformNET
                     m.Elements.Select(e => e.ToXml()))));
             var civil = Bentley.CifNET.Objects.CivilStore.Save(this);
             if (civil != null) root.Add(civil);
-            var dir = Path.GetDirectoryName(path);
-            if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             new XDocument(root).Save(path);
         }
     }

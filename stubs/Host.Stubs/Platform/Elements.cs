@@ -10,14 +10,8 @@ using Bentley.GeometryNET;
 namespace Bentley.DgnPlatformNET.Elements
 {
     /// <summary>
-    /// A graphic element. Internal factories for other parts of the stand-in:
-    ///   Element.CreateLine(DgnModel m, DPoint3d a, DPoint3d b)            -> LineElement
-    ///   Element.CreateLineString(DgnModel m, IEnumerable&lt;DPoint3d&gt; pts) -> LineStringElement
-    ///   Element.CreateMesh(DgnModel m, IEnumerable&lt;DPoint3d&gt; pts)       -> MeshHeaderElement (invalid below 3 points)
-    ///   Element.CreateText(DgnModel m, string text, DPoint3d origin, double height) -> TextElement
-    ///   CellHeaderElement.Create(DgnModel m, string name, IEnumerable&lt;Element&gt; children, DPoint3d origin)
-    /// m may be null: the element then goes to the working/active model when added.
-    /// None of them adds the element to the model; call AddToModel().
+    /// A graphic element. The factories leave it out of the model (AddToModel adds it); a null
+    /// model means the working/active model.
     /// </summary>
     public class Element
     {
@@ -46,10 +40,10 @@ namespace Bentley.DgnPlatformNET.Elements
         public void DeleteFromModel() => Model?.Remove(this);
 
         internal static Element CreateLine(DgnModel m, DPoint3d a, DPoint3d b)
-            => new LineElement(m) { Points = { a, b } };
+            => new Element(MSElementType.Line, m) { Points = { a, b } };
 
         internal static Element CreateLineString(DgnModel m, IEnumerable<DPoint3d> pts)
-            => new LineStringElement(m) { Points = pts.ToList() };
+            => new Element(MSElementType.LineString, m) { Points = pts.ToList() };
 
         internal static MeshHeaderElement CreateMesh(DgnModel m, IEnumerable<DPoint3d> pts)
             => new MeshHeaderElement(m) { Points = pts.ToList() };
@@ -77,7 +71,6 @@ namespace Bentley.DgnPlatformNET.Elements
             foreach (var ch in Children) ch.Transform(f);
         }
 
-        /// <summary>Sets the model of the element and of its children.</summary>
         internal void SetModel(DgnModel m)
         {
             Model = m;
@@ -117,11 +110,10 @@ namespace Bentley.DgnPlatformNET.Elements
 
         internal static Element FromXml(XElement x, DgnModel m)
         {
-            var type = (MSElementType)System.Enum.Parse(typeof(MSElementType), (string)x.Attribute("Type") ?? "LineString", true);
+            var type = (MSElementType)System.Enum.Parse(typeof(MSElementType), (string)x.Attribute("Type"));
             Element e;
             switch (type)
             {
-                case MSElementType.Line: e = new LineElement(m); break;
                 case MSElementType.Text: e = new TextElement(m) { Text = (string)x.Attribute("Text") }; break;
                 case MSElementType.MeshHeader: e = new MeshHeaderElement(m); break;
                 case MSElementType.CellHeader:
@@ -133,7 +125,7 @@ namespace Bentley.DgnPlatformNET.Elements
                     c.Children = x.Elements("Element").Select(ch => FromXml(ch, m)).ToList();
                     e = c;
                     break;
-                default: e = new LineStringElement(m); break;
+                default: e = new Element(type, m); break;
             }
             e.Id = (long?)x.Attribute("Id") ?? 0;
             e.LevelName = (string)x.Attribute("Level");
@@ -141,8 +133,8 @@ namespace Bentley.DgnPlatformNET.Elements
             e.Weight = (int?)x.Attribute("Weight") ?? 0;
             e.Style = (int?)x.Attribute("Style") ?? 0;
             var pts = (string)x.Attribute("Points");
-            if (!string.IsNullOrWhiteSpace(pts))
-                e.Points = pts.Split(new[] { ' ', '\t', '\r', '\n', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(ParsePoint).ToList();
+            if (pts != null)
+                e.Points = pts.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(ParsePoint).ToList();
             return e;
         }
 
@@ -157,33 +149,23 @@ namespace Bentley.DgnPlatformNET.Elements
         }
     }
 
-    public class LineElement : Element { internal LineElement(DgnModel m) : base(MSElementType.Line, m) { } }
-
-    public class LineStringElement : Element { internal LineStringElement(DgnModel m) : base(MSElementType.LineString, m) { } }
-
     /// <summary>A text; its points are the four corners of its box.</summary>
     public class TextElement : Element
     {
         internal string Text;
         internal TextElement(DgnModel m) : base(MSElementType.Text, m) { }
 
-        /// <summary>Rotates about the axis (0 = X, 1 = Y, 2 = Z) through origin by radians.</summary>
+        /// <summary>Rotates about the Z axis through origin by radians (the callers' axis is always 2, Z).</summary>
         public void Rotate(int axis, DPoint3d origin, double radians)
         {
             double c = Math.Cos(radians), s = Math.Sin(radians);
             Transform(p =>
             {
-                double x = p.X - origin.X, y = p.Y - origin.Y, z = p.Z - origin.Z;
-                switch (axis)
-                {
-                    case 0: return new DPoint3d(origin.X + x, origin.Y + c * y - s * z, origin.Z + s * y + c * z);
-                    case 1: return new DPoint3d(origin.X + c * x + s * z, origin.Y + y, origin.Z - s * x + c * z);
-                    default: return new DPoint3d(origin.X + c * x - s * y, origin.Y + s * x + c * y, origin.Z + z);
-                }
+                double x = p.X - origin.X, y = p.Y - origin.Y;
+                return new DPoint3d(origin.X + c * x - s * y, origin.Y + s * x + c * y, p.Z);
             });
         }
 
-        /// <summary>Moves by the given offset (x, y, z).</summary>
         public void Move(DPoint3d offset) => Transform(p => new DPoint3d(p.X + offset.X, p.Y + offset.Y, p.Z + offset.Z));
     }
 
@@ -194,7 +176,7 @@ namespace Bentley.DgnPlatformNET.Elements
 
         /// <summary>The children become copies that belong to the cell (the originals stay as they are).</summary>
         internal static CellHeaderElement Create(DgnModel m, string name, IEnumerable<Element> children, DPoint3d origin)
-            => new CellHeaderElement(m) { CellName = name, Origin = origin, Children = children.Where(ch => ch != null).Select(ch => ch.CopyTo(m)).ToList() };
+            => new CellHeaderElement(m) { CellName = name, Origin = origin, Children = children.Select(ch => ch.CopyTo(m)).ToList() };
 
         public static CellHeaderElement CreateOrphanCellElement(DgnModel model, string cellName, IEnumerable<Element> children)
             => Create(model, cellName, children, DPoint3d.Zero);

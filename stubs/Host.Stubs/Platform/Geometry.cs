@@ -15,7 +15,6 @@ namespace Bentley.GeometryNET
         public static DPoint3d Zero => new DPoint3d(0, 0, 0);
         public static DPoint3d FromXYZ(double x, double y, double z) => new DPoint3d(x, y, z);
 
-        /// <summary>point + vector * scale.</summary>
         public static DPoint3d Add(DPoint3d point, DVector3d vector, double scale)
             => new DPoint3d(point.X + vector.X * scale, point.Y + vector.Y * scale, point.Z + vector.Z * scale);
 
@@ -23,11 +22,8 @@ namespace Bentley.GeometryNET
         public static DPoint3d operator +(DPoint3d a, DVector3d v) => new DPoint3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
 
         public double DistanceXY(DPoint3d other) => Math.Sqrt((X - other.X) * (X - other.X) + (Y - other.Y) * (Y - other.Y));
-        public double Distance(DPoint3d other) => (this - other).Magnitude;
 
         public void ScaleInPlace(double s) { X *= s; Y *= s; Z *= s; }
-
-        public override string ToString() => $"({X}, {Y}, {Z})";
     }
 
     public struct DPoint2d
@@ -41,7 +37,6 @@ namespace Bentley.GeometryNET
     {
         public double X, Y, Z;
 
-        public DVector3d(double x, double y) { X = x; Y = y; Z = 0; }
         public DVector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
 
         public double Magnitude => Math.Sqrt(X * X + Y * Y + Z * Z);
@@ -61,11 +56,6 @@ namespace Bentley.GeometryNET
         public static DVector3d operator *(DVector3d v, double s) => new DVector3d(v.X * s, v.Y * s, v.Z * s);
         public static DVector3d operator +(DVector3d a, DVector3d b) => new DVector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static DVector3d operator -(DVector3d a) => new DVector3d(-a.X, -a.Y, -a.Z);
-
-        public double DotProduct(DVector3d o) => X * o.X + Y * o.Y + Z * o.Z;
-        public DVector3d CrossProduct(DVector3d o) => new DVector3d(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-
-        public override string ToString() => $"<{X}, {Y}, {Z}>";
     }
 
     /// <summary>A 3x3 matrix given row by row; it acts on column vectors (p' = M p).</summary>
@@ -80,20 +70,8 @@ namespace Bentley.GeometryNET
 
         public static DMatrix3d Identity => new DMatrix3d(1, 0, 0, 0, 1, 0, 0, 0, 1);
 
-        /// <summary>Rotation about the Z axis by radians.</summary>
-        internal static DMatrix3d RotationZ(double radians)
-        {
-            double c = Math.Cos(radians), s = Math.Sin(radians);
-            return new DMatrix3d(c, -s, 0, s, c, 0, 0, 0, 1);
-        }
-
         internal DPoint3d Multiply(DPoint3d p)
             => new DPoint3d(XX * p.X + XY * p.Y + XZ * p.Z, YX * p.X + YY * p.Y + YZ * p.Z, ZX * p.X + ZY * p.Y + ZZ * p.Z);
-
-        internal DMatrix3d Multiply(DMatrix3d b) => new DMatrix3d(
-            XX * b.XX + XY * b.YX + XZ * b.ZX, XX * b.XY + XY * b.YY + XZ * b.ZY, XX * b.XZ + XY * b.YZ + XZ * b.ZZ,
-            YX * b.XX + YY * b.YX + YZ * b.ZX, YX * b.XY + YY * b.YY + YZ * b.ZY, YX * b.XZ + YY * b.YZ + YZ * b.ZZ,
-            ZX * b.XX + ZY * b.YX + ZZ * b.ZX, ZX * b.XY + ZY * b.YY + ZZ * b.ZY, ZX * b.XZ + ZY * b.YZ + ZZ * b.ZZ);
     }
 
     public struct DRange3d
@@ -106,8 +84,6 @@ namespace Bentley.GeometryNET
             Low = new DPoint3d(double.MaxValue, double.MaxValue, double.MaxValue),
             High = new DPoint3d(-double.MaxValue, -double.MaxValue, -double.MaxValue)
         };
-
-        public bool IsNull => Low.X > High.X;
 
         internal void Extend(DPoint3d p)
         {
@@ -130,10 +106,8 @@ namespace Bentley.GeometryNET
     {
         private double radians;
         public double Radians => radians;
-        public double Degrees => radians * 180 / Math.PI;
         public static Angle PI => FromRadians(Math.PI);
         public static Angle FromRadians(double r) => new Angle { radians = r };
-        public static Angle FromDegrees(double d) => new Angle { radians = d * Math.PI / 180 };
     }
 
     /// <summary>A mesh: its vertices (the stand-in keeps points only).</summary>

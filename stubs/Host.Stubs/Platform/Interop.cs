@@ -36,36 +36,28 @@ namespace Bentley.Interop.MicroStationDGN
         public Matrix3d Matrix3dFromRotationBetweenVectors(ref Point3d v1, ref Point3d v2)
         {
             double[] a = Unit(v1), b = Unit(v2);
-            double[,] r;
-            if (a == null || b == null)
-                r = new double[,] { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 1 } };
+            var r = new double[3, 3];
+            double c = a[0] * b[0] + a[1] * b[1] + a[2] * b[2];
+            if (c < -1 + 1e-12)
+            {
+                // Opposite vectors: half turn about an axis perpendicular to a (Z when a lies in XY).
+                double[] u = Unit(new Point3d { X = -a[2] * a[0], Y = -a[2] * a[1], Z = 1 - a[2] * a[2] });
+                for (int i = 0; i < 3; i++)
+                    for (int j = 0; j < 3; j++)
+                        r[i, j] = 2 * u[i] * u[j] - (i == j ? 1 : 0);
+            }
             else
             {
-                double c = a[0] * b[0] + a[1] * b[1] + a[2] * b[2];
-                if (c < -1 + 1e-12)
-                {
-                    // Opposite vectors: half turn about an axis perpendicular to a (Z when a lies in XY).
-                    double[] u = { -a[2] * a[0], -a[2] * a[1], 1 - a[2] * a[2] };
-                    u = Unit(new Point3d { X = u[0], Y = u[1], Z = u[2] }) ?? new double[] { 1, 0, 0 };
-                    r = new double[3, 3];
-                    for (int i = 0; i < 3; i++)
-                        for (int j = 0; j < 3; j++)
-                            r[i, j] = 2 * u[i] * u[j] - (i == j ? 1 : 0);
-                }
-                else
-                {
-                    // Rodrigues: R = I + [k]x + [k]x^2 / (1 + c), with k = a x b.
-                    double[] k = { a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0] };
-                    double[,] K = { { 0, -k[2], k[1] }, { k[2], 0, -k[0] }, { -k[1], k[0], 0 } };
-                    r = new double[3, 3];
-                    for (int i = 0; i < 3; i++)
-                        for (int j = 0; j < 3; j++)
-                        {
-                            double k2 = 0;
-                            for (int m = 0; m < 3; m++) k2 += K[i, m] * K[m, j];
-                            r[i, j] = (i == j ? 1 : 0) + K[i, j] + k2 / (1 + c);
-                        }
-                }
+                // Rodrigues: R = I + [k]x + [k]x^2 / (1 + c), with k = a x b.
+                double[] k = { a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0] };
+                double[,] K = { { 0, -k[2], k[1] }, { k[2], 0, -k[0] }, { -k[1], k[0], 0 } };
+                for (int i = 0; i < 3; i++)
+                    for (int j = 0; j < 3; j++)
+                    {
+                        double k2 = 0;
+                        for (int m = 0; m < 3; m++) k2 += K[i, m] * K[m, j];
+                        r[i, j] = (i == j ? 1 : 0) + K[i, j] + k2 / (1 + c);
+                    }
             }
             return new Matrix3d
             {
@@ -78,7 +70,7 @@ namespace Bentley.Interop.MicroStationDGN
         private static double[] Unit(Point3d p)
         {
             double m = Math.Sqrt(p.X * p.X + p.Y * p.Y + p.Z * p.Z);
-            return m == 0 ? null : new[] { p.X / m, p.Y / m, p.Z / m };
+            return new[] { p.X / m, p.Y / m, p.Z / m };
         }
     }
 }

@@ -44,14 +44,12 @@ namespace Bentley.MstnPlatformNET
 
         protected virtual void OnUnloading(UnloadingEventArgs eventArgs) { }
 
-        /// <summary>Host side: start the add-in.</summary>
         internal int RunAddIn(string[] commandLine) => Run(commandLine);
 
-        /// <summary>Host side: unload the add-in (OnUnloading, then the Unloaded event).</summary>
         internal void Unload()
         {
             OnUnloading(new UnloadingEventArgs());
-            UnloadedEvent?.Invoke(this, new UnloadedEventArgs());
+            UnloadedEvent(this, new UnloadedEventArgs());
         }
     }
 
@@ -67,7 +65,7 @@ namespace Bentley.MstnPlatformNET
         public DgnFile GetActiveDgnFile() => active;
 
         /// <summary>The plan model: the active file's first model.</summary>
-        public DgnModel GetActiveDgnModel() => active?.Models[0];
+        public DgnModel GetActiveDgnModel() => active.Models[0];
 
         /// <summary>Where an element created without a model is added: the working model, else the active model.</summary>
         internal DgnModel TargetModel => WorkingModel ?? GetActiveDgnModel();
