@@ -83,9 +83,9 @@ static class Harness
         return messages;
     }
 
+    /// <summary>The message of Mono's message box form (its msgbox_text field), else the form's title.</summary>
     static string MessageText(Form f) =>
-        f.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f) as string).FirstOrDefault(t => !string.IsNullOrEmpty(t)) ?? f.Text;
+        f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(f) as string ?? f.Text;
 
     /// <summary>Writes a file under the data folder (Templates/ or Dgnlib/).</summary>
     public static string DataFile(string relative, string text)
