@@ -326,8 +326,8 @@ namespace milavan.BIMDesign.PreStation
 
         /// <summary>
         /// Builds one route's alignment from its database rows under the given name, replacing an
-        /// alignment of that name: its geometry starts at the route's start point heading for the
-        /// first intersection point, then come its start station, chainage equations and profile.
+        /// alignment of that name: its geometry starts at the route's start point heading for its
+        /// intersection point of lowest number, then come its start station, chainage equations and profile.
         /// Returns null for an unknown route code.
         /// </summary>
         public LinearEntity2dInPlan BuildAlignment(string route_code, string roadName)
@@ -337,7 +337,7 @@ namespace milavan.BIMDesign.PreStation
             {
                 return null;
             }
-            BMRoute_JDData jd = ConverToBMRouteJD(route_code).FirstOrDefault(t => t._jd_x != bm.StartX || t._jd_y != bm.StartY);
+            BMRoute_JDData jd = ConverToBMRouteJD(route_code).OrderBy(t => t._jd_no).FirstOrDefault(t => t._jd_x != bm.StartX || t._jd_y != bm.StartY);
             double startDir = jd == null ? 0 : Math.Atan2(jd._jd_y - bm.StartY, jd._jd_x - bm.StartX);
             LinearElement geometry = CreateRoad(ConverToBMRouteJD2(route_code), new DPoint3d(bm.StartX, bm.StartY, 0), startDir);
 
@@ -351,11 +351,17 @@ namespace milavan.BIMDesign.PreStation
         }
 
         /// <summary>
-        /// Adds the outline of one structure to the plan model and queues its chainage label.
+        /// Adds the outline of one structure to the plan model and queues its chainage label; a
+        /// structure whose range cannot be cut from the alignment gets neither.
         /// </summary>
         private void CreateOutline(LinearEntity2dInPlan planEntity, List<PaiXuData> labels, string name, string station, double disstart, double disend, double offset, int cor)
         {
-            Create(planEntity, disstart, disend, offset, cor, 2, name)?.AddToModel();
+            Element outline = Create(planEntity, disstart, disend, offset, cor, 2, name);
+            if (outline == null)
+            {
+                return;
+            }
+            outline.AddToModel();
             labels.Add(new PaiXuData { Text = $"{name}({station})", SartDis = disstart, EndSid = disend });
         }
 

@@ -16,10 +16,20 @@ public class RouteKeyinTests
         var r = Route(site);
         Assert.Equal(1, new bridge { bridge_code = NewCode("Q"), rail_point_code = site, route_code = r.route_code, name = "一号桥",
             start_station = "DK0+050", length = 30 }.Add());
+        // JD 1 stored after a JD 2 row: the start still heads for JD 1.
+        var jd1 = route_jd.GetList(new route_jd().GetList($"route_code = '{r.route_code}'")).Single();
+        Assert.True(new route_jd().Delete(jd1.route_jd_code));
+        Assert.Equal(1, new route_jd { route_jd_code = NewCode("J"), route_code = r.route_code, jd_no = 2, jd_x = 300, jd_y = 100 }.Add());
+        Assert.Equal(1, jd1.Add());
+        // A site of the project beyond the route's end: neither outline nor label.
+        Assert.Equal(1, new rail_point { rail_point_code = NewCode("S"), project_code = r.project_code, rail_point_name = "乙站",
+            rail_point_type = "线路", start_station = "DK10+000", end_station = "DK10+100" }.Add());
         CreateFile("CreateRouteFile");
         Run("EBDPSCmd RouteToMesh");
 
         var a = Alignment(r.route_name);
+        Assert.Equal(0, a.BaseGeometry.Direction, 6);
+        Assert.DoesNotContain(Elements, e => e is TextElement t && t.Text == "乙站");
         Assert.Equal(340, a.BaseGeometry.Length, 6);
         Assert.Single(a.StationingEntity.Equations);
         Assert.Equal(102, a.ElevationAt(100), 6);
