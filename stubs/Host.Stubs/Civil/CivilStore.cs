@@ -131,7 +131,7 @@ namespace Bentley.CifNET.Objects
         //   <Parts StartX= StartY= Direction=(radians)> <Line Length=/> <Arc Radius= Length= Hand=/>
         //     <Spiral StartRadius= EndRadius= Length= Hand=/> </Parts>
         //   <Equation BackPrefix= Back= AheadPrefix= Ahead=/>...
-        //   <Profile><ChangePoint Distance= Elevation= Radius=/>...</Profile>
+        //   <Profile><ChangePoint Distance= Elevation= Radius=/>...</Profile> (when it has a profile)
         // </Alignment>
         // <Corridor Name= Alignment=> <Drop Library= Template= Start= End= Interval=/>...
         //   <Surface Name= ElementId= Class=/>... </Corridor>
@@ -149,8 +149,9 @@ namespace Bentley.CifNET.Objects
                 new XAttribute("Direction", F(g.Direction)), g.Parts.Select(WritePart)));
             x.Add(st.Equations.Select(e => new XElement("Equation", new XAttribute("BackPrefix", e.BackPrefix),
                 new XAttribute("Back", F(e.Back)), new XAttribute("AheadPrefix", e.AheadPrefix), new XAttribute("Ahead", F(e.Ahead)))));
-            x.Add(new XElement("Profile", a.LongSectionSpace.Profile.ChangePoints.Select(p =>
-                new XElement("ChangePoint", new XAttribute("Distance", F(p.X)), new XAttribute("Elevation", F(p.Y)), new XAttribute("Radius", F(p.Z))))));
+            if (a.LongSectionSpace?.Profile != null)
+                x.Add(new XElement("Profile", a.LongSectionSpace.Profile.ChangePoints.Select(p =>
+                    new XElement("ChangePoint", new XAttribute("Distance", F(p.X)), new XAttribute("Elevation", F(p.Y)), new XAttribute("Radius", F(p.Z))))));
             return x;
         }
 
@@ -185,8 +186,9 @@ namespace Bentley.CifNET.Objects
                 BackPrefix = (string)e.Attribute("BackPrefix"), Back = D(e, "Back"),
                 AheadPrefix = (string)e.Attribute("AheadPrefix"), Ahead = D(e, "Ahead"),
             }).ToList();
-            LongSectionSpace.CreateInstance(null, a).Profile = new ProfileElement(x.Element("Profile").Elements("ChangePoint")
-                .Select(p => new DPoint3d(D(p, "Distance"), D(p, "Elevation"), D(p, "Radius"))));
+            if (x.Element("Profile") != null)
+                LongSectionSpace.CreateInstance(null, a).Profile = new ProfileElement(x.Element("Profile").Elements("ChangePoint")
+                    .Select(p => new DPoint3d(D(p, "Distance"), D(p, "Elevation"), D(p, "Radius"))));
             return a;
         }
 
