@@ -532,19 +532,14 @@ namespace milavan.BIMDesign.PreStation
             public double SartDis;
             public double EndSid;
             /// <summary>
-            /// Orders items by StartDis + EndSid, which is twice the midpoint. The method never
-            /// returns 0, and equal sums return -1.
+            /// Orders items by StartDis + EndSid, which is twice the midpoint; equal sums return 0.
             /// </summary>
             public int CompareTo(object obj)
             {
                 PaiXuData paixu = (PaiXuData)obj;
                 //正序
                 double otherd = paixu.SartDis + paixu.EndSid;
-                if ((SartDis + EndSid - otherd) <= 0)
-                {
-                    return -1;
-                }
-                return 1;
+                return (SartDis + EndSid).CompareTo(otherd);
             }
         }
 
@@ -658,9 +653,9 @@ namespace milavan.BIMDesign.PreStation
         }
 
         /// <summary>
-        /// Returns the index where the trailing run of digits starts, which is the length of the
-        /// prefix. For "DK100" it returns 2. When the string does not end in a digit it returns the
-        /// full length.
+        /// Returns the index where the trailing run of digits and decimal points starts, which is
+        /// the length of the prefix. For "DK100" and "DK100.5" it returns 2. When the string does
+        /// not end in a digit it returns the full length.
         /// </summary>
         public int GetPreAndStation(string str)
         {
@@ -668,7 +663,7 @@ namespace milavan.BIMDesign.PreStation
             int temp = 0;
             for (int m = i - 1; m >= 0; m--)
             {
-                if (!Char.IsNumber(str[m]))
+                if (!Char.IsNumber(str[m]) && str[m] != '.')
                 {
                     break;
                 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Bentley.DgnPlatformNET;
 using Bentley.DgnPlatformNET.Elements;
 using milavan.BIMDesign.DB;
+using milavan.BIMDesign.PreStation;
 using Xunit;
 using static Harness;
 
@@ -21,6 +22,11 @@ public class RouteKeyinTests
         Assert.True(new route_jd().Delete(jd1.route_jd_code));
         Assert.Equal(1, new route_jd { route_jd_code = NewCode("J"), route_code = r.route_code, jd_no = 2, jd_x = 300, jd_y = 100 }.Add());
         Assert.Equal(1, jd1.Add());
+        // A chainage break with a decimal back station.
+        var dl = route_dl.GetList(new route_dl().GetList($"route_code = '{r.route_code}'")).Single();
+        Assert.True(new route_dl().Delete(dl.route_dl_code));
+        dl.pre_station = "DK200.5";
+        Assert.Equal(1, dl.Add());
         // A site of the project beyond the route's end: neither outline nor label.
         Assert.Equal(1, new rail_point { rail_point_code = NewCode("S"), project_code = r.project_code, rail_point_name = "乙站",
             rail_point_type = "线路", start_station = "DK10+000", end_station = "DK10+100" }.Add());
@@ -31,12 +37,22 @@ public class RouteKeyinTests
         Assert.Equal(0, a.BaseGeometry.Direction, 6);
         Assert.DoesNotContain(Elements, e => e is TextElement t && t.Text == "乙站");
         Assert.Equal(340, a.BaseGeometry.Length, 6);
-        Assert.Single(a.StationingEntity.Equations);
+        var eq = Assert.Single(a.StationingEntity.Equations);
+        Assert.Equal((200.5, 250.0), (eq.Back, eq.Ahead));
         Assert.Equal(102, a.ElevationAt(100), 6);
         var end = a.BaseGeometry.EndPoint.Coordinates;
         Assert.True(end.Y < -20 && end.X > 280, $"the curve turns right: {end.X},{end.Y}");
         Assert.Contains(Elements, e => e is CellHeaderElement c && c.CellName == "一号桥");
         Assert.Contains(Elements, e => e is TextElement t && t.Text == "DK0+050");
+    }
+
+    [Fact]
+    public void ChainageLabelsWithTheSameMidpointCompareEqualAndSort()
+    {
+        var labels = Enumerable.Range(0, 17).Select(i => new ImprtRouteModelCommand.PaiXuData { Text = "涵洞" + i, SartDis = 10, EndSid = 20 }).ToList();
+        Assert.Equal(0, labels[0].CompareTo(labels[0]));
+        labels.Sort();
+        Assert.Equal(17, labels.Count);
     }
 
     [Fact]
