@@ -166,10 +166,10 @@ namespace milavan.BIMDesign.PreStation
                                 Drop drop = CreateAddDrop(sub, road, cor);
                                 ActiveObjectSpace.PersistChanges(cor);
 
-                                // A null drop is still added when the reference track cannot be
-                                // found; GetBreAferter reads startDis from every entry, so such an
-                                // entry would throw there.
-                                drops.Add(drop);
+                                // No drop comes back when the reference track cannot be found;
+                                // GetBreAferter reads startDis from every entry, so only drops are kept.
+                                if (drop != null)
+                                    drops.Add(drop);
                                 KSJProgressBar.UpdateProgressBar(num, "");
                             }
                             foreach (subgrade_station sub in notransitions)

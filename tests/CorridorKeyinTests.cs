@@ -51,6 +51,9 @@ public class CorridorKeyinTests
         Row(r1, "DK0+050.005", "DK0+060", 1, "T1");
         Row(r2, "DK0+050.5", "DK0+060", 1, "T1");
         foreach (var r in new[] { r1, r2 }) Row(r, "DK0+060", "DK0+100", 0, "T2");
+        // A row of r1 read on a track that is not in the model: no drop, and the rest is built.
+        Assert.Equal(1, new subgrade_station { subgrade_station_code = NewCode("SS"), rail_point_code = site, route_code = r1.route_code,
+            station_refer_track = NewCode("none"), start_station = "DK0+200", end_station = "DK0+220", is_transition = 0, itl_name = lib, section_drawing_number = "T1" }.Add());
         Import("CreateSubgradeFile", "SubgradeToMesh", f1, f2);
 
         Corridor c1 = Cor(r1.route_name + "路基"), c2 = Cor(r2.route_name + "路基");
