@@ -200,9 +200,11 @@ namespace milavan.BIMDesign.PreStation
             List<BMRoute_DlData> bmRouteDL = null;
             List<BMRoute_SlopeData> bmRouteDSlope = null;
             ExportBMRoute_Data.GetExportBMRoute_Data(this.AlignmentElementInPlan, KSJ.SDK.KSJApplication.ActiveObjectSpace, out bmRoute, out bmRouteJD, out bmRouteDL, out bmRouteDSlope);
-            // When the route insert fails this returns an empty string, yet the child rows below
-            // are still written with that empty code.
+            // When the route insert fails this returns an empty string, and no child rows are
+            // written.
             string route_code = ConverToDBRoute(milavan.BIMDesign.UI.ProjectManager.Instance.ActiveProjectCode, milavan.BIMDesign.UI.ProjectManager.Instance.ActiveRailPointCode, bmRoute);
+            if (string.IsNullOrEmpty(route_code))
+                return;
             ConverToDBRouteJD(route_code, bmRouteJD);           
             ConverToDBRouteDL(route_code, bmRouteDL);
             ConverToDBRouteSlope(route_code, bmRouteDSlope);
