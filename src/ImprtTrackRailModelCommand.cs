@@ -201,7 +201,8 @@ namespace milavan.BIMDesign.PreStation
             }
             catch (Exception ex)
             {
-                // Unlike the subgrade import, the progress bar is not closed on failure.
+                // As in the subgrade import, the progress bar is closed on failure too.
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建钢轨失败", ex.Message, true);
                 return;
             }

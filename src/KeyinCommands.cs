@@ -116,7 +116,7 @@ namespace milavan.BIMDesign.PreStation
             }
             // The form loads its candidate models when it is built. Only OK passes the chosen
             // models and the model to create to the site.
-            var form = new CreatePreStationFileForm<RouteModel>(EBDEnum.CivilTypes.Route);
+            using var form = new CreatePreStationFileForm<RouteModel>(EBDEnum.CivilTypes.Route);
             var dr = form.ShowDialog();
             if (dr == DialogResult.OK)
             {
@@ -215,7 +215,7 @@ namespace milavan.BIMDesign.PreStation
                 MessageBox.Show("当前工点为空");
                 return;
             }
-            var form = new CreatePreStationFileForm<SubgradeModel>(EBDEnum.CivilTypes.Subgrade);
+            using var form = new CreatePreStationFileForm<SubgradeModel>(EBDEnum.CivilTypes.Subgrade);
             var dr = form.ShowDialog();
             if (dr == DialogResult.OK)
             {
@@ -263,7 +263,7 @@ namespace milavan.BIMDesign.PreStation
                 MessageBox.Show("当前工点为空");
                 return;
             }
-            var form = new CreatePreStationFileForm<BridgeModel>(EBDEnum.CivilTypes.Bridge);
+            using var form = new CreatePreStationFileForm<BridgeModel>(EBDEnum.CivilTypes.Bridge);
             var dr = form.ShowDialog();
             if (dr == DialogResult.OK)
             {
@@ -321,7 +321,7 @@ namespace milavan.BIMDesign.PreStation
                 MessageBox.Show("当前工点为空");
                 return;
             }
-            var form = new CreatePreStationFileForm<TunnelModel>(EBDEnum.CivilTypes.Tunnel);
+            using var form = new CreatePreStationFileForm<TunnelModel>(EBDEnum.CivilTypes.Tunnel);
             var dr = form.ShowDialog();
             if (dr == DialogResult.OK)
             {
@@ -378,7 +378,7 @@ namespace milavan.BIMDesign.PreStation
                 MessageBox.Show("当前工点为空");
                 return;
             }
-            var form = new CreatePreStationFileForm<TrackRailModel>(EBDEnum.CivilTypes.TrackRail);
+            using var form = new CreatePreStationFileForm<TrackRailModel>(EBDEnum.CivilTypes.TrackRail);
             var dr = form.ShowDialog();
             if (dr == DialogResult.OK)
             {
@@ -427,7 +427,7 @@ namespace milavan.BIMDesign.PreStation
                 MessageBox.Show("当前工点为空");
                 return;
             }
-            var form = new CreatePreStationFileForm<TrackSleeperModel>(EBDEnum.CivilTypes.TrackSleeper);
+            using var form = new CreatePreStationFileForm<TrackSleeperModel>(EBDEnum.CivilTypes.TrackSleeper);
             var dr = form.ShowDialog();
             if (dr == DialogResult.OK)
             {
@@ -486,7 +486,7 @@ namespace milavan.BIMDesign.PreStation
             }
             // Station tracks use DaoChaModel with the railway_station type. This type is not in
             // the Railway-site branch of the form, so its models come from the generic loading.
-            var form = new CreatePreStationFileForm<DaoChaModel>(EBDEnum.CivilTypes.railway_station);
+            using var form = new CreatePreStationFileForm<DaoChaModel>(EBDEnum.CivilTypes.railway_station);
             var dr = form.ShowDialog();
             if (dr == DialogResult.OK)
             {
