@@ -290,9 +290,9 @@ namespace milavan.BIMDesign.PreStation
             ActiveObjectSpace.StartTransientMode();
             Corridor corridor = CorridorTools.NewCorridor(referenceEntity, bridge.name, ActiveObjectSpace, Model);
             ActiveObjectSpace.PersistChanges(corridor);
-            // The superstructure drop uses the station value of the station string, which reflects
-            // station equations.
-            double currentsta = StationEquationTools.GetStationFromStationString(referenceEntity, bridge.start_station);
+            // The superstructure drop uses the distance along the alignment of the station string,
+            // with station equations applied, as the piers below do.
+            double currentsta = StationEquationTools.GetDistanceFromStationString(referenceEntity, bridge.start_station);
             double edendsta = currentsta + (double)bridge.length;
             string dropFile = Path.Combine( EBDSystem.Instance.AppDataTemplatesPath, bridge.super_itl_name);
             CorridorTools.AddCorridorDrop(corridor, dropFile, bridge.super_section_drawing_number, currentsta, edendsta, 10, ActiveObjectSpace, Model);
@@ -302,9 +302,8 @@ namespace milavan.BIMDesign.PreStation
             KSJCell.AttachLibrary(file1);
             List<double> spans = new List<double>();
             KSJString.SplitToSpan(bridge.span_expression, ref spans);
-            // Pier positions use the distance along the alignment for the same station string.
-            // Where station equations apply, this differs from the station value used for the drop
-            // above.
+            // Pier positions use the distance along the alignment for the same station string, as
+            // the drop above does.
             currentsta = StationEquationTools.GetDistanceFromStationString(referenceEntity, bridge.start_station);
             edendsta = currentsta + (double)bridge.length;
             List<double> slocations = new List<double>();

@@ -184,10 +184,10 @@ namespace milavan.BIMDesign.PreStation
 
                 Corridor cor = KSJ.SDK.CivilCorridor.CorridorTools.NewCorridor(alignment2d, t1.name, ActiveObjectSpace, Model);
                 ActiveObjectSpace.PersistChanges(cor);
-                // The start and end station strings are turned into stations on this alignment,
-                // which bound the template drop.
-                double sta = KSJ.SDK.CivilCorridor.StationEquationTools.GetStationFromStationString(alignment2d, t1.start_station);
-                double staend = KSJ.SDK.CivilCorridor.StationEquationTools.GetStationFromStationString(alignment2d, t1.end_station);
+                // The start and end station strings are turned into distances along this alignment,
+                // as the caverns' stations are, and bound the template drop.
+                double sta = KSJ.SDK.CivilCorridor.StationEquationTools.GetDistanceFromStationString(alignment2d, t1.start_station);
+                double staend = KSJ.SDK.CivilCorridor.StationEquationTools.GetDistanceFromStationString(alignment2d, t1.end_station);
                 string strTemplateFile = Path.Combine(EBDSystem.Instance.AppDataTemplatesPath, t1.itl_name);
                 KSJ.SDK.CivilCorridor.CorridorTools.AddCorridorDrop(cor, strTemplateFile, t1.section_drawing_number, sta, staend, 10, ActiveObjectSpace, Model);
                 ActiveObjectSpace.PersistTransients();
