@@ -747,6 +747,7 @@ namespace milavan.BIMDesign.PreStation
         public Element MeshSubtractOp(Element elCut, Element elBeCut)
         {
             Element resEle = null;
+            Element eclone = null, cloneBeCut = null;
             try
             {
 
@@ -756,8 +757,8 @@ namespace milavan.BIMDesign.PreStation
                 {
                     return elCut;
                 }
-                Element eclone = MSUtil.Clone(elCut, Session.Instance.GetActiveDgnModel());
-                Element cloneBeCut = MSUtil.Clone(elBeCut, Session.Instance.GetActiveDgnModel());
+                eclone = MSUtil.Clone(elCut, Session.Instance.GetActiveDgnModel());
+                cloneBeCut = MSUtil.Clone(elBeCut, Session.Instance.GetActiveDgnModel());
                 eclone.AddToModel();
                 cloneBeCut.AddToModel();
 
@@ -793,7 +794,11 @@ namespace milavan.BIMDesign.PreStation
             }
             catch
             {
-
+                // A failed cut takes its clones out of the model again and is reported by the
+                // command, so no chain goes on from an uncut element.
+                eclone?.DeleteFromModel();
+                cloneBeCut?.DeleteFromModel();
+                throw;
             }
             return resEle;
         }
