@@ -154,6 +154,7 @@ namespace milavan.BIMDesign.PreStation
             }
             catch (Exception ex)
             {
+                KSJProgressBar.EndProgressBar();
                 MessageCenter.Instance.ShowErrorMessage("创建桥梁失败", ex.Message, true);
             }
         }
