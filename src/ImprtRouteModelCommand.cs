@@ -118,9 +118,9 @@ namespace milavan.BIMDesign.PreStation
             route_dl route_db = new route_dl();
             // Only rows of this route are returned. The row order is whatever the list query
             // returns, and it is used unchanged.
-            string order = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
+            string strWhere = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
 
-            DataSet ds = route_db.GetList(order);
+            DataSet ds = route_db.GetList(strWhere);
 
             if (ds == null || ds.Tables == null || ds.Tables.Count == 0)
             {
@@ -148,9 +148,9 @@ namespace milavan.BIMDesign.PreStation
             List<BMRoute_SlopeData> redata = new List<BMRoute_SlopeData>();
 
             route_slope route_db = new route_slope();
-            string order = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
+            string strWhere = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
 
-            DataSet ds = route_db.GetList(order);
+            DataSet ds = route_db.GetList(strWhere);
 
             if (ds == null || ds.Tables == null || ds.Tables.Count == 0)
             {
@@ -194,9 +194,9 @@ namespace milavan.BIMDesign.PreStation
             List<BMRoute_JDData> redata = new List<BMRoute_JDData>();
 
             route_jd route_db = new route_jd();
-            string order = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
+            string strWhere = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
 
-            DataSet ds = route_db.GetList(order);
+            DataSet ds = route_db.GetList(strWhere);
 
             if (ds == null || ds.Tables == null || ds.Tables.Count == 0)
             {
@@ -313,7 +313,7 @@ namespace milavan.BIMDesign.PreStation
                 labels.Sort();
                 for (int i = 0; i < labels.Count; i++)
                 {
-                    LinearPoint point = planEntity.BaseGeometry.GetPointAtDistanceOffset((labels[i].SartDis + labels[i].EndSid) / 2, 0);
+                    LinearPoint point = planEntity.BaseGeometry.GetPointAtDistanceOffset((labels[i].StartDis + labels[i].EndDis) / 2, 0);
                     DPoint3d sec = DPoint3d.Add(point.Coordinates, point.NormalVector, i % 2 == 0 ? 1 : -1);
                     CreateDim(labels[i].Text, point.Coordinates, sec, "Standard");
                 }
@@ -339,7 +339,7 @@ namespace milavan.BIMDesign.PreStation
             }
             BMRoute_JDData jd = ConverToBMRouteJD(route_code).OrderBy(t => t._jd_no).FirstOrDefault(t => t._jd_x != bm.StartX || t._jd_y != bm.StartY);
             double startDir = jd == null ? 0 : Math.Atan2(jd._jd_y - bm.StartY, jd._jd_x - bm.StartX);
-            LinearElement geometry = CreateRoad(ConverToBMRouteJD2(route_code), new DPoint3d(bm.StartX, bm.StartY, 0), startDir);
+            LinearElement geometry = CreateRoad(ConverToBMRouteBlocks(route_code), new DPoint3d(bm.StartX, bm.StartY, 0), startDir);
 
             var lineFactory = KSJ.SDK.CivilSystem.Factory.CivilFeatureFactory.GetFeatureFactoryByNameAndDomainClass(ActiveObjectSpace, @"Alignment\Geom_Baseline", typeof(LinearEntity2d));
             KSJ.SDK.CivilCorridor.LinearEntityTools.DeleteLinearEntity(roadName, ActiveObjectSpace, Model);
@@ -362,32 +362,32 @@ namespace milavan.BIMDesign.PreStation
                 return;
             }
             outline.AddToModel();
-            labels.Add(new PaiXuData { Text = $"{name}({station})", SartDis = disstart, EndSid = disend });
+            labels.Add(new PaiXuData { Text = $"{name}({station})", StartDis = disstart, EndDis = disend });
         }
 
-        List<tunnel> GetTunnel(string rout_code)
+        List<tunnel> GetTunnel(string route_code)
         {
-            List<tunnel> lis_tunel = new List<tunnel>();
+            List<tunnel> lis_tunnel = new List<tunnel>();
 
             // Loads every row of the table and filters in memory, so the cost grows with the whole
             // table, not with this route.
             foreach (tunnel item in tunnel.GetList(new tunnel().GetList("")))
             {
-                if (item.route_code == rout_code)
+                if (item.route_code == route_code)
                 {
-                    lis_tunel.Add(item);
+                    lis_tunnel.Add(item);
                 }
             }
-            return lis_tunel;
+            return lis_tunnel;
         }
 
-        List<bridge> GetBridge(string rout_code)
+        List<bridge> GetBridge(string route_code)
         {
             List<bridge> lis_bridge = new List<bridge>();
 
             foreach (bridge item in bridge.GetList(new bridge().GetList("")))
             {
-                if (item.route_code == rout_code)
+                if (item.route_code == route_code)
                 {
                     lis_bridge.Add(item);
                 }
@@ -395,13 +395,13 @@ namespace milavan.BIMDesign.PreStation
             return lis_bridge;
         }
 
-        List<subgrade> GetSubgrade(string rout_code)
+        List<subgrade> GetSubgrade(string route_code)
         {
             List<subgrade> lis_Subgrade = new List<subgrade>();
 
             foreach (subgrade item in subgrade.GetList(new subgrade().GetList("")))
             {
-                if (item.route_code == rout_code)
+                if (item.route_code == route_code)
                 {
                     lis_Subgrade.Add(item);
                 }
@@ -413,13 +413,13 @@ namespace milavan.BIMDesign.PreStation
         /// Filters by project code rather than route code, so the caller passes a project code
         /// here.
         /// </summary>
-        List<rail_point> GetChes(string rout_Project_code)
+        List<rail_point> GetChes(string project_code)
         {
             List<rail_point> lis_rail_point = new List<rail_point>();
 
             foreach (rail_point item in rail_point.GetList(new rail_point().GetList("")))
             {
-                if (item.project_code == rout_Project_code)
+                if (item.project_code == project_code)
                 {
                     lis_rail_point.Add(item);
                 }
@@ -427,13 +427,13 @@ namespace milavan.BIMDesign.PreStation
             return lis_rail_point;
         }
         
-        List<culvert> GetCulvert(string rout_code)
+        List<culvert> GetCulvert(string route_code)
         {
             List<culvert> lis_culvert = new List<culvert>();
 
             foreach (culvert item in culvert.GetList(new culvert().GetList("")))
             {
-                if (item.route_code == rout_code)
+                if (item.route_code == route_code)
                 {
                     lis_culvert.Add(item);
                 }
@@ -443,15 +443,15 @@ namespace milavan.BIMDesign.PreStation
 
         List<tunnel_cavern> GetTunnelCavern(string tunnel_code)
         {
-            List<tunnel_cavern> lis_tunel = new List<tunnel_cavern>();
+            List<tunnel_cavern> lis_cavern = new List<tunnel_cavern>();
             foreach (tunnel_cavern item in tunnel_cavern.GetList(new tunnel_cavern().GetList("")))
             {
                 if (item.tunnel_code == tunnel_code)
                 {
-                    lis_tunel.Add(item);
+                    lis_cavern.Add(item);
                 }
             }
-            return lis_tunel;
+            return lis_cavern;
         }
 
         route GetRoute(string route_code)
@@ -498,7 +498,7 @@ namespace milavan.BIMDesign.PreStation
         {
             // Returns null when the distance range cannot be cut from the alignment. Nothing is
             // drawn in that case.
-            LinearElement linearelement = ((LinearEntity2d)linearEntity2DInPlan).BaseGeometry.GetPartialByDistances(disstart, disend);
+            LinearElement linearelement = linearEntity2DInPlan.BaseGeometry.GetPartialByDistances(disstart, disend);
             if (linearelement == null)
             {
                 return null;
@@ -529,17 +529,17 @@ namespace milavan.BIMDesign.PreStation
         public class PaiXuData:IComparable
         {
             public string Text;
-            public double SartDis;
-            public double EndSid;
+            public double StartDis;
+            public double EndDis;
             /// <summary>
-            /// Orders items by StartDis + EndSid, which is twice the midpoint; equal sums return 0.
+            /// Orders items by StartDis + EndDis, which is twice the midpoint; equal sums return 0.
             /// </summary>
             public int CompareTo(object obj)
             {
                 PaiXuData paixu = (PaiXuData)obj;
                 //正序
-                double otherd = paixu.SartDis + paixu.EndSid;
-                return (SartDis + EndSid).CompareTo(otherd);
+                double otherd = paixu.StartDis + paixu.EndDis;
+                return (StartDis + EndDis).CompareTo(otherd);
             }
         }
 
@@ -549,7 +549,7 @@ namespace milavan.BIMDesign.PreStation
             // reading sz[1] throws.
             string mc, station;
 
-            SpilteGetNameAndStation(name, out mc, out station);
+            SplitGetNameAndStation(name, out mc, out station);
             //里程
             var textstyle = KSJText.GetDgnTextStyleFromName(stylename);
             var element = KSJApplication.CreateTextElement1(mc, DPoint3d.Zero, DMatrix3d.Identity, textstyle, false);
@@ -597,14 +597,14 @@ namespace milavan.BIMDesign.PreStation
         /// Builds the alignment by adding blocks in list order from the start point and direction.
         /// Block types other than l, a and s are skipped without error.
         /// </summary>
-        public LinearElement CreateRoad(List<route_block> jms, DPoint3d satrtPt, double startDir)
+        public LinearElement CreateRoad(List<route_block> jms, DPoint3d startPt, double startDir)
         {
-            KsjJM ksj = new KsjJM(satrtPt, startDir);
+            KsjJM ksj = new KsjJM(startPt, startDir);
 
-            double startLength_l = 0;
+            double blockLength = 0;
             Hand direction_l = Hand.Right;
-            double startLength_sp = 0;
-            double endLength_sp = 0;
+            double startRadius_sp = 0;
+            double endRadius_sp = 0;
             bool isStartLinear = true;
             double jd_r_start = 0;
 
@@ -615,15 +615,15 @@ namespace milavan.BIMDesign.PreStation
                 switch (type)
                 {
                     case "l":
-                        startLength_l = jms[i].block_length;
-                        ksj.AddLine(startLength_l, -9999, true);
+                        blockLength = jms[i].block_length;
+                        ksj.AddLine(blockLength, -9999, true);
                         isStartLinear = true;
                         break;
                     case "a":
                         curveradius = Convert.ToDouble(jms[i].block_radius);
-                        startLength_l = jms[i].block_length;
+                        blockLength = jms[i].block_length;
                         direction_l = jms[i].block_direction == "r" ? Hand.Right : Hand.Left;
-                        ksj.AddArc(curveradius, startLength_l, direction_l, -9999, true);
+                        ksj.AddArc(curveradius, blockLength, direction_l, -9999, true);
                         isStartLinear = false;
                         // Keeps the radius of the most recent arc. The spiral after it starts from
                         // this radius.
@@ -634,17 +634,17 @@ namespace milavan.BIMDesign.PreStation
                         // After an arc, it runs from that arc's radius down to 0.
                         if (isStartLinear)
                         {
-                            startLength_sp = 0;
-                            endLength_sp = Convert.ToDouble(jms.Skip(i + 1).FirstOrDefault(b => b.block_type == "a")?.block_radius ?? 0);
+                            startRadius_sp = 0;
+                            endRadius_sp = Convert.ToDouble(jms.Skip(i + 1).FirstOrDefault(b => b.block_type == "a")?.block_radius ?? 0);
                         }
                         else
                         {
-                            startLength_sp = jd_r_start;
-                            endLength_sp = 0;
+                            startRadius_sp = jd_r_start;
+                            endRadius_sp = 0;
                         }
-                        startLength_l = jms[i].block_length;
+                        blockLength = jms[i].block_length;
                         direction_l = jms[i].block_direction == "r" ? Hand.Right : Hand.Left;
-                        ksj.AddSprial(startLength_sp, endLength_sp, startLength_l, direction_l, -9999, true);
+                        ksj.AddSprial(startRadius_sp, endRadius_sp, blockLength, direction_l, -9999, true);
                         break;
                 }
             }
@@ -675,10 +675,6 @@ namespace milavan.BIMDesign.PreStation
         public void SetDL(LinearEntity2dInPlan planEntity, List<BMRoute_DlData> dl)
         {
             KsjDl ksj = new KsjDl(planEntity, this.ActiveObjectSpace);
-            if (planEntity.StationingEntity != null)
-            {
-                var startsta = planEntity.StationingEntity.StartStation;
-            }
 
             for (int i = 0; i < dl.Count; i++)
             {
@@ -710,14 +706,14 @@ namespace milavan.BIMDesign.PreStation
             {
                 // The vertical-change station is converted to a distance along the alignment, so
                 // the chainage equations must already be set on planEntity.
-                double startsatation = KSJ.PublicFunc.Util.DLUtil.GetDisFromStation(planEntity, slope[i]._station);
-                double radio = slope[i]._radius;
+                double changeDis = KSJ.PublicFunc.Util.DLUtil.GetDisFromStation(planEntity, slope[i]._station);
+                double radius = slope[i]._radius;
                 // The elevations build on each other: the end elevation is the previous elevation
                 // plus length times gradient. For example, 100 + 500 × 0.02 gives 110.
                 double elend = ElStart + slope[i]._length * slope[i]._slope;
                 // X holds the distance, Y the elevation and Z the vertical curve radius for this
                 // change point.
-                var pt1 = new DPoint3d(startsatation, elend, radio);
+                var pt1 = new DPoint3d(changeDis, elend, radius);
                 pts.Add(pt1);
                 ElStart = elend;
             }
@@ -738,16 +734,15 @@ namespace milavan.BIMDesign.PreStation
             }
         }
 
-        List<route_block> ConverToBMRouteJD2(string route_code)
+        List<route_block> ConverToBMRouteBlocks(string route_code)
         {
             route_block block = new route_block();
-            string sql = null;
-            sql = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
+            string sql = string.Format("route_code = '{0}' ", EscapeSqlValue(route_code));
 
             return route_block.GetList(block.GetList(sql));
         }
 
-        void SpilteGetNameAndStation(string name, out string mc, out string station)
+        void SplitGetNameAndStation(string name, out string mc, out string station)
         {
             // Splits on both parentheses, so "A(K1)" gives "A" and "K1". Any text after ')' is
             // ignored.

@@ -49,7 +49,7 @@ public class RouteKeyinTests
     [Fact]
     public void ChainageLabelsWithTheSameMidpointCompareEqualAndSort()
     {
-        var labels = Enumerable.Range(0, 17).Select(i => new ImprtRouteModelCommand.PaiXuData { Text = "涵洞" + i, SartDis = 10, EndSid = 20 }).ToList();
+        var labels = Enumerable.Range(0, 17).Select(i => new ImprtRouteModelCommand.PaiXuData { Text = "涵洞" + i, StartDis = 10, EndDis = 20 }).ToList();
         Assert.Equal(0, labels[0].CompareTo(labels[0]));
         labels.Sort();
         Assert.Equal(17, labels.Count);
