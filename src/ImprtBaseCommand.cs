@@ -57,7 +57,7 @@ namespace milavan.BIMDesign.PreStation
                 pointTo.Y *= -1.0;
                 pointTo.Z *= -1.0;
             }
-            return matrix3d = GeneralUtil.ComApp.Matrix3dFromRotationBetweenVectors(ref pointFrom, ref pointTo);
+            return GeneralUtil.ComApp.Matrix3dFromRotationBetweenVectors(ref pointFrom, ref pointTo);
         }
 
         public void Delecor(string corNa, LinearEntity2dInPlan AlignmentElementInPlan)
@@ -121,19 +121,19 @@ namespace milavan.BIMDesign.PreStation
             {
                 return;
             }
-            double disFromBreakS = AlignmentDLUtil.GetDisFromBreakS(stationRoad, ss);
-            double disFromBreakS2 = AlignmentDLUtil.GetDisFromBreakS(stationRoad, ee);
-            LinearPoint pointAtDistanceOffset = stationRoad.BaseGeometry.GetPointAtDistanceOffset(disFromBreakS, 0.0);
-            LinearPoint pointAtDistanceOffset2 = stationRoad.BaseGeometry.GetPointAtDistanceOffset(disFromBreakS2, 0.0);
-            diss = plan1.BaseGeometry.ProjectPointOnPerpendicular(pointAtDistanceOffset.Coordinates).DistanceAlong;
-            dise = plan1.BaseGeometry.ProjectPointOnPerpendicular(pointAtDistanceOffset2.Coordinates).DistanceAlong;
+            double startDisOnStationRoad = AlignmentDLUtil.GetDisFromBreakS(stationRoad, ss);
+            double endDisOnStationRoad = AlignmentDLUtil.GetDisFromBreakS(stationRoad, ee);
+            LinearPoint startPoint = stationRoad.BaseGeometry.GetPointAtDistanceOffset(startDisOnStationRoad, 0.0);
+            LinearPoint endPoint = stationRoad.BaseGeometry.GetPointAtDistanceOffset(endDisOnStationRoad, 0.0);
+            diss = plan1.BaseGeometry.ProjectPointOnPerpendicular(startPoint.Coordinates).DistanceAlong;
+            dise = plan1.BaseGeometry.ProjectPointOnPerpendicular(endPoint.Coordinates).DistanceAlong;
         }
 
         /// <summary>
         /// Returns null when no route matches the rail point and track number, "" when the first
         /// match has no route code, and the route name otherwise.
         /// </summary>
-        protected string GetRoueeName(string railpoint, int trackno)
+        protected string GetRouteName(string railpoint, int trackno)
         {
             route route = new route();
             // Quotes are doubled so a quote in the code stays inside the SQL string literal.
@@ -141,12 +141,12 @@ namespace milavan.BIMDesign.PreStation
             var routeList = route.GetList(route.GetList(strWhere));
             if (routeList.Count > 0)
             {
-                route route2 = routeList[0];
-                if (route2.route_code != null)
+                route first = routeList[0];
+                if (first.route_code != null)
                 {
                     // Reads the name by a second lookup on the code, which returns null if that
                     // row has gone since the list query.
-                    return GetRoute(route2.route_code).route_name;
+                    return GetRoute(first.route_code).route_name;
                 }
                 return "";
             }
@@ -154,20 +154,20 @@ namespace milavan.BIMDesign.PreStation
         }
 
         /// <summary>
-        /// Same null / "" / name result as GetRoueeName, but it matches on route code only;
+        /// Same null / "" / name result as GetRouteName, but it matches on route code only;
         /// railpoint is not used.
         /// </summary>
-        protected string GetRoueeName2(string railpoint, string trackid)
+        protected string GetRouteName2(string railpoint, string trackid)
         {
             route route = new route();
             string strWhere = string.Format("route_code='{0}'", trackid?.Replace("'", "''"));
             var routeList = route.GetList(route.GetList(strWhere));
             if (routeList.Count > 0)
             {
-                route route2 = routeList[0];
-                if (route2.route_code != null)
+                route first = routeList[0];
+                if (first.route_code != null)
                 {
-                    return route2.route_name;
+                    return first.route_name;
                 }
                 return "";
             }

@@ -121,7 +121,7 @@ namespace milavan.BIMDesign.PreStation
                         {
                             continue;
                         }
-                        string roadwayName = GetRoueeName2(ProjectManager.Instance.ActiveRailPointCode, qiao[0].route_code);
+                        string roadwayName = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, qiao[0].route_code);
                         LinearEntity2dInPlan linearEntity2DInPlan = null;
                         linearEntity2DInPlan = AlignmentUtil.GetPlanEntityOfRoad(roadwayName, Model, true) as LinearEntity2dInPlan;
                         // If a route's alignment is not found in the model, that whole group is
@@ -165,7 +165,7 @@ namespace milavan.BIMDesign.PreStation
             {
                 return;
             }
-            string roadwayName = GetRoueeName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
+            string roadwayName = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
             LinearEntity2dInPlan referenceEntity = null;
             referenceEntity = LinearEntityTools.GetLinearEntityFromName(roadwayName, Model) as LinearEntity2dInPlan;
             if (referenceEntity == null)

@@ -141,7 +141,7 @@ namespace milavan.BIMDesign.PreStation
                         }
                         // The corridor name is the route name plus a suffix, so rerunning the
                         // command replaces the same corridor through Delecor.
-                        string roadname = GetRoueeName2(ProjectManager.Instance.ActiveRailPointCode, subs[0].route_code);
+                        string roadname = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, subs[0].route_code);
                         string name = roadname + "钢轨";
 
                         int num = 0;
@@ -265,7 +265,7 @@ namespace milavan.BIMDesign.PreStation
             if (linearEntity2DInPlan == null)
                 return null;
 
-            string roadname = GetRoueeName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
+            string roadname = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
             LinearEntity2dInPlan station_road = null;
             station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
             if (station_road == null)
@@ -285,7 +285,7 @@ namespace milavan.BIMDesign.PreStation
         {
             bre = null;
             arf = null;
-            string roadname = GetRoueeName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
+            string roadname = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
             LinearEntity2dInPlan station_road = null;
             station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
             if (station_road == null)

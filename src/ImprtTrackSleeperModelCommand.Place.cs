@@ -26,7 +26,7 @@ namespace milavan.BIMDesign.PreStation
             {
                 return;
             }
-            string roadwayName = GetRoueeName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
+            string roadwayName = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
             LinearEntity2dInPlan referenceEntity = LinearEntityTools.GetLinearEntityFromName(roadwayName, Model) as LinearEntity2dInPlan;
             if (referenceEntity == null)
             {

@@ -132,7 +132,7 @@ namespace milavan.BIMDesign.PreStation
                     {
                         if (subs.Count == 0)
                             continue;
-                        string roadname = GetRoueeName2(ProjectManager.Instance.ActiveRailPointCode, subs[0].route_code);
+                        string roadname = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, subs[0].route_code);
 
                         LinearEntity2dInPlan road = null;
                         road = AlignmentUtil.GetPlanEntityOfRoad(roadname, Model, true) as LinearEntity2dInPlan;

@@ -59,7 +59,7 @@ namespace milavan.BIMDesign.PreStation.Route
                 var tracks = route.GetList(new route().GetList("")).Where(t => t.rail_point_code == railPointCode && t.track_no != null).OrderBy(t => t.track_no);
                 foreach (route track in tracks)
                 {
-                    string roadName = GetRoueeName(railPointCode, track.track_no.Value);
+                    string roadName = GetRouteName(railPointCode, track.track_no.Value);
                     if (!string.IsNullOrEmpty(roadName))
                     {
                         builder.BuildAlignment(track.route_code, roadName);
