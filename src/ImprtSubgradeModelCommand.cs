@@ -88,7 +88,7 @@ namespace milavan.BIMDesign.PreStation
         /// Returns null when no record matches the code, so callers must check the result before
         /// reading fields; CreateOneSubGrade reads sub.route_code without a check.
         /// </summary>
-        private subgrade Getsubgrade(string sub_code)
+        private subgrade GetSubgrade(string sub_code)
         {
             subgrade sub = new subgrade();
             if (!sub.Exists(sub_code))
@@ -118,17 +118,17 @@ namespace milavan.BIMDesign.PreStation
                     {
                         if (subs.Count == 0)
                             continue;
+                        List<subgrade_station> sections = new List<subgrade_station>();
                         List<subgrade_station> transitions = new List<subgrade_station>();
-                        List<subgrade_station> notransitions = new List<subgrade_station>();
                         foreach (subgrade_station model in subs)
                         {
                             // Records with is_transition equal to zero become template drops;
                             // every other record only joins two drops already placed, so drops
                             // must all exist before the second loop runs.
                             if (model.is_transition == 0)
-                                transitions.Add(model);
+                                sections.Add(model);
                             else
-                                notransitions.Add(model);
+                                transitions.Add(model);
                         }
                         // The corridor name is the route name plus a suffix, so rerunning the
                         // command finds and replaces the same corridor through Delecor instead of
@@ -160,28 +160,28 @@ namespace milavan.BIMDesign.PreStation
                             // transitions together, because num keeps counting through both loops.
                             KSJProgressBar.StartProgressBar("正在创建", 0, subs.Count);
                             List<Drop> drops = new List<Drop>();
-                            foreach (subgrade_station sub in transitions)
+                            foreach (subgrade_station sub in sections)
                             {
                                 num = num + 1;
                                 Drop drop = CreateAddDrop(sub, road, cor);
                                 ActiveObjectSpace.PersistChanges(cor);
 
                                 // No drop comes back when the reference track cannot be found;
-                                // GetBreAferter reads startDis from every entry, so only drops are kept.
+                                // GetBeforeAfter reads startDis from every entry, so only drops are kept.
                                 if (drop != null)
                                     drops.Add(drop);
                                 KSJProgressBar.UpdateProgressBar(num, "");
                             }
-                            foreach (subgrade_station sub in notransitions)
+                            foreach (subgrade_station sub in transitions)
                             {
                                 num = num + 1;
-                                Drop bre, arf;
+                                Drop before, after;
                                 // The neighbours are found by matching station distances against
                                 // the drops placed above, not by record order.
-                                GetBreAferter(drops, road, sub, out bre, out arf);
+                                GetBeforeAfter(drops, road, sub, out before, out after);
                                 // When either neighbour is missing no transition is generated and
                                 // the record is skipped silently.
-                                CreateOneGDDSubGrade(sub, bre, arf);
+                                CreateOneGDDSubGrade(sub, before, after);
                                 ActiveObjectSpace.PersistChanges(cor);
                                 KSJProgressBar.UpdateProgressBar(num, "");
                             }
@@ -200,7 +200,7 @@ namespace milavan.BIMDesign.PreStation
                     NavFileObject modelFile = railpoint.GetNavFileObjectFromActiveDgnFile(EBDEnum.CivilTypes.Subgrade);
                     if (modelFile == null || string.IsNullOrEmpty(modelFile.milavanCode))
                         return;
-                    subgrade sub = Getsubgrade(modelFile.milavanCode);
+                    subgrade sub = GetSubgrade(modelFile.milavanCode);
                     CreateOneSubGrade(sub);
                     //创建完成之后缩放到整体
                     KSJKeyIn.KeyIn("EBDCmd FitAllView");
@@ -221,49 +221,49 @@ namespace milavan.BIMDesign.PreStation
         /// order, one route would split into several groups and give several corridors of the same
         /// name.
         /// </summary>
-        private List<List<subgrade_station>> GetSubs(string ralpoint)
+        private List<List<subgrade_station>> GetSubs(string railpoint)
         {
             List<List<subgrade_station>> consubs = new List<List<subgrade_station>>();
 
             subgrade_station substation = new subgrade_station();
             // Single quotes in the code are doubled so the value stays inside the SQL string
             // literal; a null code becomes an empty string.
-            string where = string.Format("rail_point_code = '{0}'order by route_code", (ralpoint ?? string.Empty).Replace("'", "''"));
+            string where = string.Format("rail_point_code = '{0}'order by route_code", (railpoint ?? string.Empty).Replace("'", "''"));
             List<subgrade_station> list = subgrade_station.GetList(substation.GetList(where));
             if (list.Count == 0)
                 return consubs;
             string nowCode = list[0].route_code;
-            List<subgrade_station> model1 = new List<subgrade_station>();
+            List<subgrade_station> group = new List<subgrade_station>();
             int count = 0;
             foreach (subgrade_station model in list)
             {
                 if (model.route_code != nowCode)
                 {
-                    consubs.Add(model1);
-                    model1 = new List<subgrade_station>();
-                    model1.Add(model);
+                    consubs.Add(group);
+                    group = new List<subgrade_station>();
+                    group.Add(model);
                     nowCode = model.route_code;
                 }
                 else
                 {
-                    model1.Add(model);
+                    group.Add(model);
                 }
                 // The last group is added on the final element only, because no later change of
                 // route_code remains to flush it. Example: codes A, A, B give the groups [A, A]
                 // and [B].
                 if (count == list.Count - 1)
                 {
-                    consubs.Add(model1);
+                    consubs.Add(group);
                 }
                 count = count + 1;
             }
             return consubs;
         }
-        public  void CreateOneGDDSubGrade(subgrade_station sub, Drop bre, Drop aft)
+        public  void CreateOneGDDSubGrade(subgrade_station sub, Drop before, Drop after)
         {
-            if (bre == null || aft == null)
+            if (before == null || after == null)
                 return;
-            CorridorTools.GenerateTransitSegment1(bre.drop, aft.drop, ActiveObjectSpace, Model);
+            CorridorTools.GenerateTransitSegment1(before.drop, after.drop, ActiveObjectSpace, Model);
         }
         /// <summary>
         /// Returns null when the plan entity or the reference track is missing; the drop's stations
@@ -276,8 +276,7 @@ namespace milavan.BIMDesign.PreStation
                 return null;
 
             string roadname = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
-            LinearEntity2dInPlan station_road = null;
-            station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
+            LinearEntity2dInPlan station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
             if (station_road == null)
                 return null;
             double startdis, endDis;
@@ -290,16 +289,15 @@ namespace milavan.BIMDesign.PreStation
             return new Drop() { drop = drop, startDis = startdis, endDis = endDis };
         }
         /// <summary>
-        /// bre is the drop ending where this record starts and arf the drop starting where it ends.
+        /// before is the drop ending where this record starts and after the drop starting where it ends.
         /// Both are matched within 0.01 of distance, and the last match in the list wins.
         /// </summary>
-        public void GetBreAferter(List< Drop> drops, LinearEntity2dInPlan linearEntity2DInPlan, subgrade_station sub, out Drop bre, out Drop arf)
+        public void GetBeforeAfter(List< Drop> drops, LinearEntity2dInPlan linearEntity2DInPlan, subgrade_station sub, out Drop before, out Drop after)
         {
-            bre = null;
-            arf = null;
+            before = null;
+            after = null;
             string roadname = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
-            LinearEntity2dInPlan station_road = null;
-            station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
+            LinearEntity2dInPlan station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
             if (station_road == null)
                 return ;
             double startdis, endDis;
@@ -311,9 +309,9 @@ namespace milavan.BIMDesign.PreStation
                 // Example: a drop with startDis 120.005 matches endDis 120.0, since the difference
                 // 0.005 is under 0.01.
                 if (Math.Abs( drop.startDis- endDis)<0.01)
-                    arf = drop;
+                    after = drop;
                 if (Math.Abs(drop.endDis- startdis)<0.01)
-                    bre = drop;
+                    before = drop;
             }
         }
         /// <summary>
@@ -324,12 +322,11 @@ namespace milavan.BIMDesign.PreStation
         {
             // The route is read without a null check; a missing record throws and ends in the
             // catch of PersistForState.
-            route station_railpont = GetRoute(sub.route_code);
+            route route = GetRoute(sub.route_code);
 
 
             CivilFeatureFactory.GetFeatureFactoryByNameAndDomainClass(ActiveObjectSpace, "Alignment\\Geom_Baseline", typeof(LinearEntity2d));
-            LinearEntity2dInPlan road = null;
-            road = LinearEntityTools.GetLinearEntityFromName(station_railpont.route_name, Model) as LinearEntity2dInPlan;
+            LinearEntity2dInPlan road = LinearEntityTools.GetLinearEntityFromName(route.route_name, Model) as LinearEntity2dInPlan;
             if (road == null)
                 return;
             Delecor(sub.name, road);

@@ -76,12 +76,12 @@ namespace milavan.BIMDesign.PreStation
         /// Returns null when no record exists; CreateQuJian reads trrail.route_code straight away,
         /// so a missing record throws into the caller's catch.
         /// </summary>
-        private track_rail GetTrackRail(string route_code)
+        private track_rail GetTrackRail(string track_rail_code)
         {
             track_rail trrail = new track_rail();
-            if (!trrail.Exists(route_code))
+            if (!trrail.Exists(track_rail_code))
                 return null;
-            trrail.GetModel(route_code);
+            trrail.GetModel(track_rail_code);
             return trrail;
         }
         private route GetRoute(string route_code)
@@ -131,13 +131,13 @@ namespace milavan.BIMDesign.PreStation
                     {
                         if (subs.Count == 0)
                             continue;
+                        List<track_rail_station> sections = new List<track_rail_station>();
                         List<track_rail_station> transitions = new List<track_rail_station>();
-                        List<track_rail_station> notransitions = new List<track_rail_station>();
-                        // Every rail record is treated as a drop, so notransitions stays empty and
+                        // Every rail record is treated as a drop, so transitions stays empty and
                         // the transition loop below never runs.
                         foreach (track_rail_station model in subs)
                         {
-                            transitions.Add(model);
+                            sections.Add(model);
                         }
                         // The corridor name is the route name plus a suffix, so rerunning the
                         // command replaces the same corridor through Delecor.
@@ -145,8 +145,7 @@ namespace milavan.BIMDesign.PreStation
                         string name = roadname + "钢轨";
 
                         int num = 0;
-                        LinearEntity2dInPlan road = null;
-                        road = AlignmentUtil.GetPlanEntityOfRoad(roadname, Model, true) as LinearEntity2dInPlan;
+                        LinearEntity2dInPlan road = AlignmentUtil.GetPlanEntityOfRoad(roadname, Model, true) as LinearEntity2dInPlan;
 
                         if (road != null)
                         {
@@ -160,7 +159,7 @@ namespace milavan.BIMDesign.PreStation
                             ActiveObjectSpace.StartTransientMode();
                             KSJProgressBar.StartProgressBar("正在创建", 0, subs.Count);
                             List<Drop> drops = new List<Drop>();
-                            foreach (track_rail_station sub in transitions)
+                            foreach (track_rail_station sub in sections)
                             {
                                 num = num + 1;
                                 Drop drop = CreateAddDrop(sub, road, cor);
@@ -171,12 +170,12 @@ namespace milavan.BIMDesign.PreStation
                                 drops.Add(drop);
                                 KSJProgressBar.UpdateProgressBar(num, "");
                             }
-                            foreach (track_rail_station sub in notransitions)
+                            foreach (track_rail_station sub in transitions)
                             {
                                 num = num + 1;
-                                Drop bre, arf;
-                                GetBreAferter(drops, road, sub, out bre, out arf);
-                                CreateOneGDDSubGrade(sub, bre, arf);
+                                Drop before, after;
+                                GetBeforeAfter(drops, road, sub, out before, out after);
+                                CreateOneGDDSubGrade(sub, before, after);
                                 ActiveObjectSpace.PersistChanges(cor);
                                 KSJProgressBar.UpdateProgressBar(num, "");
                             }
@@ -212,38 +211,38 @@ namespace milavan.BIMDesign.PreStation
         /// Grouping depends on the order by route_code clause; unsorted input would split one route
         /// into several lists and give duplicate corridor names.
         /// </summary>
-        private List<List<track_rail_station>> GetSubs(string ralpoint)
+        private List<List<track_rail_station>> GetSubs(string railpoint)
         {
             List<List<track_rail_station>> consubs = new List<List<track_rail_station>>();
 
             track_rail_station substation = new track_rail_station();
             // Quotes are doubled so the code cannot end the SQL literal early; null is treated as
             // an empty string.
-            string where = string.Format("rail_point_code = '{0}'order by route_code", (ralpoint ?? string.Empty).Replace("'", "''"));
+            string where = string.Format("rail_point_code = '{0}'order by route_code", (railpoint ?? string.Empty).Replace("'", "''"));
             List<track_rail_station> list = track_rail_station.GetList(substation.GetList(where));
             if (list.Count == 0)
                 return consubs;
             string nowCode = list[0].route_code;
-            List<track_rail_station> model1 = new List<track_rail_station>();
+            List<track_rail_station> group = new List<track_rail_station>();
             int count = 0;
             foreach (track_rail_station model in list)
             {
                 if (model.route_code != nowCode)
                 {
-                    consubs.Add(model1);
-                    model1 = new List<track_rail_station>();
-                    model1.Add(model);
+                    consubs.Add(group);
+                    group = new List<track_rail_station>();
+                    group.Add(model);
                     nowCode = model.route_code;
                 }
                 else
                 {
-                    model1.Add(model);
+                    group.Add(model);
                 }
                 // The final group is flushed on the last element because no later route change
                 // remains to add it. Example: codes A, B, B give [A] and [B, B].
                 if (count == list.Count - 1)
                 {
-                    consubs.Add(model1);
+                    consubs.Add(group);
                 }
                 count = count + 1;
             }
@@ -252,11 +251,11 @@ namespace milavan.BIMDesign.PreStation
         /// <summary>
         /// No transition is built unless both neighbouring drops were found.
         /// </summary>
-        public void CreateOneGDDSubGrade(track_rail_station sub, Drop bre, Drop aft)
+        public void CreateOneGDDSubGrade(track_rail_station sub, Drop before, Drop after)
         {
-            if (bre == null || aft == null)
+            if (before == null || after == null)
                 return;
-            CorridorTools.GenerateTransitSegment1(bre.drop, aft.drop, ActiveObjectSpace, Model);
+            CorridorTools.GenerateTransitSegment1(before.drop, after.drop, ActiveObjectSpace, Model);
         }
 
         public Drop CreateAddDrop(track_rail_station sub, LinearEntity2dInPlan linearEntity2DInPlan, Corridor cor)
@@ -266,8 +265,7 @@ namespace milavan.BIMDesign.PreStation
                 return null;
 
             string roadname = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
-            LinearEntity2dInPlan station_road = null;
-            station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
+            LinearEntity2dInPlan station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
             if (station_road == null)
                 return null;
             double startdis, endDis;
@@ -281,13 +279,12 @@ namespace milavan.BIMDesign.PreStation
         /// Matches drops whose ends meet this record's start or end within 0.01; if several match,
         /// the last one in the list is kept.
         /// </summary>
-        public void GetBreAferter(List<Drop> drops, LinearEntity2dInPlan linearEntity2DInPlan, track_rail_station sub, out Drop bre, out Drop arf)
+        public void GetBeforeAfter(List<Drop> drops, LinearEntity2dInPlan linearEntity2DInPlan, track_rail_station sub, out Drop before, out Drop after)
         {
-            bre = null;
-            arf = null;
+            before = null;
+            after = null;
             string roadname = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
-            LinearEntity2dInPlan station_road = null;
-            station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
+            LinearEntity2dInPlan station_road = LinearEntityTools.GetLinearEntityFromName(roadname, Model) as LinearEntity2dInPlan;
             if (station_road == null)
                 return;
             double startdis, endDis;
@@ -297,9 +294,9 @@ namespace milavan.BIMDesign.PreStation
             foreach (Drop drop in drops)
             {
                 if (Math.Abs(drop.startDis - endDis) < 0.01)
-                    arf = drop;
+                    after = drop;
                 if (Math.Abs(drop.endDis - startdis) < 0.01)
-                    bre = drop;
+                    before = drop;
             }
         }
         /// <summary>
@@ -312,12 +309,11 @@ namespace milavan.BIMDesign.PreStation
             // PersistForState's catch.
             track_rail trrail = GetTrackRail(milavanCode);
 
-            route station_railpont = GetRoute(trrail.route_code);
+            route route = GetRoute(trrail.route_code);
 
 
             CivilFeatureFactory.GetFeatureFactoryByNameAndDomainClass(ActiveObjectSpace, "Alignment\\Geom_Baseline", typeof(LinearEntity2d));
-            LinearEntity2dInPlan road = null;
-            road = LinearEntityTools.GetLinearEntityFromName(station_railpont.route_name, Model) as LinearEntity2dInPlan;
+            LinearEntity2dInPlan road = LinearEntityTools.GetLinearEntityFromName(route.route_name, Model) as LinearEntity2dInPlan;
             if (road == null)
                 return;
             Delecor(trrail.name, road);
