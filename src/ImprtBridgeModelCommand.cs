@@ -55,17 +55,16 @@ namespace milavan.BIMDesign.PreStation
 
         protected override void ProcessInstallParams(string unparsedParams)
         {
-            string.IsNullOrEmpty(unparsedParams);
         }
 
-        private bridge GetBridge(string route_code)
+        private bridge GetBridge(string bridge_code)
         {
             bridge bridge = new bridge();
-            if (!bridge.Exists(route_code))
+            if (!bridge.Exists(bridge_code))
             {
                 return null;
             }
-            bridge.GetModel(route_code);
+            bridge.GetModel(bridge_code);
             return bridge;
         }
 
@@ -122,8 +121,7 @@ namespace milavan.BIMDesign.PreStation
                             continue;
                         }
                         string roadwayName = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, qiao[0].route_code);
-                        LinearEntity2dInPlan linearEntity2DInPlan = null;
-                        linearEntity2DInPlan = AlignmentUtil.GetPlanEntityOfRoad(roadwayName, Model, true) as LinearEntity2dInPlan;
+                        LinearEntity2dInPlan linearEntity2DInPlan = AlignmentUtil.GetPlanEntityOfRoad(roadwayName, Model, true) as LinearEntity2dInPlan;
                         // If a route's alignment is not found in the model, that whole group is
                         // skipped without any message.
                         if (linearEntity2DInPlan == null)
@@ -149,7 +147,7 @@ namespace milavan.BIMDesign.PreStation
                 {
                     return;
                 }
-                CreateOneBridege(fileObject.milavanCode);
+                CreateOneBridge(fileObject.milavanCode);
                 KSJKeyIn.KeyIn("EBDCmd FitAllView");
             }
             catch (Exception ex)
@@ -166,8 +164,7 @@ namespace milavan.BIMDesign.PreStation
                 return;
             }
             string roadwayName = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, sub.station_refer_track);
-            LinearEntity2dInPlan referenceEntity = null;
-            referenceEntity = LinearEntityTools.GetLinearEntityFromName(roadwayName, Model) as LinearEntity2dInPlan;
+            LinearEntity2dInPlan referenceEntity = LinearEntityTools.GetLinearEntityFromName(roadwayName, Model) as LinearEntity2dInPlan;
             if (referenceEntity == null)
             {
                 return;
@@ -182,15 +179,15 @@ namespace milavan.BIMDesign.PreStation
             Corridor corridor = CorridorTools.NewCorridor(linearEntity2DInPlan, sub.name, ActiveObjectSpace, Model);
             ActiveObjectSpace.PersistChanges(corridor);
             double currentsta = start;
-            double edendsta = currentsta + (double)sub.length;
+            double endsta = currentsta + (double)sub.length;
             string dropFile = Path.Combine(EBDSystem.Instance.AppDataTemplatesPath, sub.super_itl_name);
-            CorridorTools.AddCorridorDrop(corridor, dropFile, sub.super_section_drawing_number, currentsta, edendsta, 10, ActiveObjectSpace, Model);
+            CorridorTools.AddCorridorDrop(corridor, dropFile, sub.super_section_drawing_number, currentsta, endsta, 10, ActiveObjectSpace, Model);
             ActiveObjectSpace.PersistTransients();
 
-            string file1 =Path.Combine(EBDSystem.Instance.DgnlibTempaltePath, sub.sub_model_name);
+            string cellLibrary =Path.Combine(EBDSystem.Instance.DgnlibTempaltePath, sub.sub_model_name);
             // The cell library must be attached before PlaceCellFromLib looks up the sub drawing
             // in it.
-            KSJCell.AttachLibrary(file1);
+            KSJCell.AttachLibrary(cellLibrary);
             List<double> spans = new List<double>();
             KSJString.SplitToSpan(sub.span_expression, ref spans);
             currentsta = start;
@@ -219,15 +216,13 @@ namespace milavan.BIMDesign.PreStation
                 currentsta = slocations[i];
 
                 DPoint3d origin = AlignmentUtil.GetPointAtThreeDSpace(linearEntity2DInPlan, currentsta, 0);
-                Point3d origin1 = GeneralUtil.ComApp.Point3dFromXYZ(origin.X, origin.Y, origin.Z);
                 // The COM Matrix3d rows are copied row by row into a DMatrix3d, so the cell keeps
                 // the alignment's orientation at that station.
                 Matrix3d matrix3 = GetMatrix(linearEntity2DInPlan, currentsta, true);
-                DPoint3d vOri = new DPoint3d(origin1.X, origin1.Y, origin1.Z);
                 DMatrix3d
                    vRot = new DMatrix3d(matrix3.RowX.X, matrix3.RowX.Y, matrix3.RowX.Z, matrix3.RowY.X, matrix3.RowY.Y, matrix3.RowY.Z, matrix3.RowZ.X, matrix3.RowZ.Y, matrix3.RowZ.Z);
                 DPoint3d vScale = new DPoint3d(1, 1, 1);
-                KSJCell.PlaceCellFromLib(sub.sub_drawing_number, vOri, vRot, vScale, true, file1);
+                KSJCell.PlaceCellFromLib(sub.sub_drawing_number, origin, vRot, vScale, true, cellLibrary);
             }
         }
 
@@ -236,53 +231,52 @@ namespace milavan.BIMDesign.PreStation
         /// route_code makes each route one run. Without the ordering, a route could split into
         /// several groups.
         /// </summary>
-        private List<List<bridge_station>> GetSubs(string ralpoint)
+        private List<List<bridge_station>> GetSubs(string railpoint)
         {
             List<List<bridge_station>> qiaos = new List<List<bridge_station>>();
             bridge_station b = new bridge_station();
             // Single quotes in the code are doubled so the value stays inside the SQL string
             // literal.
-            string wherestr = string.Format("rail_point_code = '{0}'order by route_code", (ralpoint ?? string.Empty).Replace("'", "''"));
+            string wherestr = string.Format("rail_point_code = '{0}'order by route_code", (railpoint ?? string.Empty).Replace("'", "''"));
             List<bridge_station> bridge_stations = bridge_station.GetList(b.GetList(wherestr));
             if (bridge_stations.Count == 0)
             {
                 return qiaos;
             }
             string currentroutecode = bridge_stations[0].route_code;
-            List<bridge_station> itemss = new List<bridge_station>();
+            List<bridge_station> group = new List<bridge_station>();
             int index = 0;
             foreach (bridge_station item in bridge_stations)
             {
                 if (item.route_code != currentroutecode)
                 {
-                    qiaos.Add(itemss);
-                    itemss = new List<bridge_station>();
-                    itemss.Add(item);
+                    qiaos.Add(group);
+                    group = new List<bridge_station>();
+                    group.Add(item);
                     currentroutecode = item.route_code;
                 }
                 else
                 {
-                    itemss.Add(item);
+                    group.Add(item);
                 }
                 // The last run has no following route change to flush it, so it is added when the
                 // final item is reached.
                 if (index == bridge_stations.Count - 1)
                 {
-                    qiaos.Add(itemss);
+                    qiaos.Add(group);
                 }
                 ++index;
             }
             return qiaos;
         }
 
-        private void CreateOneBridege(string milavanCode)
+        private void CreateOneBridge(string milavanCode)
         {
             bridge bridge = GetBridge(milavanCode);
             route route = GetRoute( bridge.route_code);
             CivilFeatureFactory lineFactory = CivilFeatureFactory.GetFeatureFactoryByNameAndDomainClass(
                ActiveObjectSpace, @"Alignment\Geom_Baseline", typeof(LinearEntity2d));
-            LinearEntity2dInPlan referenceEntity = null;
-            referenceEntity = LinearEntityTools.GetLinearEntityFromName(route.route_name, Model) as LinearEntity2dInPlan;
+            LinearEntity2dInPlan referenceEntity = LinearEntityTools.GetLinearEntityFromName(route.route_name, Model) as LinearEntity2dInPlan;
             if (referenceEntity == null)
             {
                 return;
@@ -294,19 +288,19 @@ namespace milavan.BIMDesign.PreStation
             // The superstructure drop uses the distance along the alignment of the station string,
             // with station equations applied, as the piers below do.
             double currentsta = StationEquationTools.GetDistanceFromStationString(referenceEntity, bridge.start_station);
-            double edendsta = currentsta + (double)bridge.length;
+            double endsta = currentsta + (double)bridge.length;
             string dropFile = Path.Combine( EBDSystem.Instance.AppDataTemplatesPath, bridge.super_itl_name);
-            CorridorTools.AddCorridorDrop(corridor, dropFile, bridge.super_section_drawing_number, currentsta, edendsta, 10, ActiveObjectSpace, Model);
+            CorridorTools.AddCorridorDrop(corridor, dropFile, bridge.super_section_drawing_number, currentsta, endsta, 10, ActiveObjectSpace, Model);
             ActiveObjectSpace.PersistTransients();
 
-            string file1 =Path.Combine(EBDSystem.Instance.DgnlibTempaltePath, bridge.sub_model_name);
-            KSJCell.AttachLibrary(file1);
+            string cellLibrary =Path.Combine(EBDSystem.Instance.DgnlibTempaltePath, bridge.sub_model_name);
+            KSJCell.AttachLibrary(cellLibrary);
             List<double> spans = new List<double>();
             KSJString.SplitToSpan(bridge.span_expression, ref spans);
             // Pier positions use the distance along the alignment for the same station string, as
             // the drop above does.
             currentsta = StationEquationTools.GetDistanceFromStationString(referenceEntity, bridge.start_station);
-            edendsta = currentsta + (double)bridge.length;
+            endsta = currentsta + (double)bridge.length;
             List<double> slocations = new List<double>();
             slocations.Add(currentsta);
             for (int i = 0; i < spans.Count; ++i)
@@ -316,9 +310,9 @@ namespace milavan.BIMDesign.PreStation
             }
             // Same 0.5 tolerance as in PlaceQiao, so no extra pier is placed next to the last span
             // end.
-            if (edendsta- slocations.Last() > 0.5)
+            if (endsta- slocations.Last() > 0.5)
             {
-                slocations.Add(edendsta);
+                slocations.Add(endsta);
             }
             
 
@@ -327,13 +321,11 @@ namespace milavan.BIMDesign.PreStation
                 currentsta = slocations[i];
 
                 DPoint3d origin = AlignmentUtil.GetPointAtThreeDSpace(referenceEntity, currentsta, 0);
-                Point3d origin1 = GeneralUtil.ComApp.Point3dFromXYZ(origin.X, origin.Y, origin.Z);
                 Matrix3d matrix3 = GetMatrix(referenceEntity, currentsta, true);
-                DPoint3d vOri = new DPoint3d(origin1.X, origin1.Y, origin1.Z);
                 DMatrix3d
                    vRot = new DMatrix3d(matrix3.RowX.X, matrix3.RowX.Y, matrix3.RowX.Z, matrix3.RowY.X, matrix3.RowY.Y, matrix3.RowY.Z, matrix3.RowZ.X, matrix3.RowZ.Y, matrix3.RowZ.Z);
                 DPoint3d vScale = new DPoint3d(1, 1, 1);
-                KSJCell.PlaceCellFromLib(bridge.sub_drawing_number, vOri, vRot, vScale, true, file1);
+                KSJCell.PlaceCellFromLib(bridge.sub_drawing_number, origin, vRot, vScale, true, cellLibrary);
             }
         }
     }

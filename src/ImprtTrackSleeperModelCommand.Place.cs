@@ -59,8 +59,8 @@ namespace milavan.BIMDesign.PreStation
         /// </summary>
         private void PlaceSleepers(LinearEntity2dInPlan road, double start, double end, string modelName, string cellName, double spacing)
         {
-            string file1 = Path.Combine(EBDSystem.Instance.DgnlibTempaltePath, modelName);
-            KSJCell.AttachLibrary(file1);
+            string cellLibrary = Path.Combine(EBDSystem.Instance.DgnlibTempaltePath, modelName);
+            KSJCell.AttachLibrary(cellLibrary);
             int count = (int)Math.Floor((end - start) / spacing + 1e-9);
             for (int i = 0; i <= count; ++i)
             {
@@ -68,7 +68,7 @@ namespace milavan.BIMDesign.PreStation
                 DPoint3d origin = AlignmentUtil.GetPointAtThreeDSpace(road, dis, 0);
                 Matrix3d matrix3 = GetMatrix(road, dis);
                 DMatrix3d vRot = new DMatrix3d(matrix3.RowX.X, matrix3.RowX.Y, matrix3.RowX.Z, matrix3.RowY.X, matrix3.RowY.Y, matrix3.RowY.Z, matrix3.RowZ.X, matrix3.RowZ.Y, matrix3.RowZ.Z);
-                KSJCell.PlaceCellFromLib(cellName, origin, vRot, new DPoint3d(1, 1, 1), true, file1);
+                KSJCell.PlaceCellFromLib(cellName, origin, vRot, new DPoint3d(1, 1, 1), true, cellLibrary);
             }
         }
     }
