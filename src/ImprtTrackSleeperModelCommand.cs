@@ -61,12 +61,12 @@ namespace milavan.BIMDesign.PreStation
         protected override void ProcessInstallParams(string unparsedParams)
         {
         }
-        private track_sleeper GetTrackSleeper(string route_code)
+        private track_sleeper GetTrackSleeper(string track_sleeper_code)
         {
             track_sleeper trsleeper = new track_sleeper();
-            if (!trsleeper.Exists(route_code))
+            if (!trsleeper.Exists(track_sleeper_code))
                 return null;
-            trsleeper.GetModel(route_code);
+            trsleeper.GetModel(track_sleeper_code);
             return trsleeper;
         }
 
@@ -99,15 +99,14 @@ namespace milavan.BIMDesign.PreStation
                 return tran_mat;
             var normalize_vector = road.BaseGeometry.GetPointAtDistanceOffset(dis, 0).NormalVector;
 
-            Point3d targetPoint = GeneralUtil.ComApp.Point3dFromXYZ(1, 0, 0);
-            Point3d vector_result = GeneralUtil.ComApp.Point3dFromXYZ(normalize_vector.X, normalize_vector.Y, normalize_vector.Z);
+            Point3d pointFrom = GeneralUtil.ComApp.Point3dFromXYZ(1, 0, 0);
+            Point3d pointTo = GeneralUtil.ComApp.Point3dFromXYZ(normalize_vector.X, normalize_vector.Y, normalize_vector.Z);
             // The normal is reversed before the rotation, so a placed cell's X axis points
             // opposite to the road's normal vector.
-            vector_result.X *= -1;
-            vector_result.Y *= -1;
-            vector_result.Z *= -1;
-            tran_mat = GeneralUtil.ComApp.Matrix3dFromRotationBetweenVectors(ref targetPoint, ref vector_result);
-            return tran_mat;
+            pointTo.X *= -1;
+            pointTo.Y *= -1;
+            pointTo.Z *= -1;
+            return GeneralUtil.ComApp.Matrix3dFromRotationBetweenVectors(ref pointFrom, ref pointTo);
         }
 
         /// <summary>
@@ -134,8 +133,7 @@ namespace milavan.BIMDesign.PreStation
                             continue;
                         string roadname = GetRouteName2(ProjectManager.Instance.ActiveRailPointCode, subs[0].route_code);
 
-                        LinearEntity2dInPlan road = null;
-                        road = AlignmentUtil.GetPlanEntityOfRoad(roadname, Model, true) as LinearEntity2dInPlan;
+                        LinearEntity2dInPlan road = AlignmentUtil.GetPlanEntityOfRoad(roadname, Model, true) as LinearEntity2dInPlan;
                         // A route whose road is not found is skipped without any message.
                         if (road != null)
                         {
@@ -172,35 +170,35 @@ namespace milavan.BIMDesign.PreStation
         /// Records are grouped per route on the basis of the order by route_code clause, and the
         /// last group is added on the final element.
         /// </summary>
-        private List<List<track_sleeper_station>> GetSubs(string ralpoint)
+        private List<List<track_sleeper_station>> GetSubs(string railpoint)
         {
             List<List<track_sleeper_station>> consubs = new List<List<track_sleeper_station>>();
 
             track_sleeper_station substation = new track_sleeper_station();
             // Quotes are doubled to keep the value inside the SQL literal.
-            string where = string.Format("rail_point_code = '{0}'order by route_code", (ralpoint ?? string.Empty).Replace("'", "''"));
+            string where = string.Format("rail_point_code = '{0}'order by route_code", (railpoint ?? string.Empty).Replace("'", "''"));
             List<track_sleeper_station> list = track_sleeper_station.GetList(substation.GetList(where));
             if (list.Count == 0)
                 return consubs;
             string nowCode = list[0].route_code;
-            List<track_sleeper_station> model1 = new List<track_sleeper_station>();
+            List<track_sleeper_station> group = new List<track_sleeper_station>();
             int count = 0;
             foreach (track_sleeper_station model in list)
             {
                 if (model.route_code != nowCode)
                 {
-                    consubs.Add(model1);
-                    model1 = new List<track_sleeper_station>();
-                    model1.Add(model);
+                    consubs.Add(group);
+                    group = new List<track_sleeper_station>();
+                    group.Add(model);
                     nowCode = model.route_code;
                 }
                 else
                 {
-                    model1.Add(model);
+                    group.Add(model);
                 }
                 if (count == list.Count - 1)
                 {
-                    consubs.Add(model1);
+                    consubs.Add(group);
                 }
                 count = count + 1;
             }
