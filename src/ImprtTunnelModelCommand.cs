@@ -70,23 +70,19 @@ namespace milavan.BIMDesign.PreStation
 
         protected override void ProcessInstallParams(string unparsedParams)
         {
-            if (string.IsNullOrEmpty(unparsedParams))
-            {
-
-            }
         }
         /// <summary>
         /// 获取数据库中的地下通道信息
         /// </summary>
-        /// <param name="route_code"></param>
+        /// <param name="tunnel_code"></param>
         /// <returns></returns>
-        tunnel GetTunnel(string route_code)
+        tunnel GetTunnel(string tunnel_code)
         {
             #region 获取数据库中的地通信息
             tunnel t = new tunnel();
-            if (!t.Exists(route_code))
+            if (!t.Exists(tunnel_code))
                 return null;
-            t.GetModel(route_code);
+            t.GetModel(tunnel_code);
             #endregion
             return t;
         }
@@ -166,8 +162,7 @@ namespace milavan.BIMDesign.PreStation
 
                 #region  1.3. 打开内存线形文件
                 var alignmentFeatureDefinition = CivilFeatureFactory.GetFeatureFactoryByNameAndDomainClass(ActiveObjectSpace, @"Alignment\Geom_Baseline", typeof(LinearEntity2d));
-                LinearEntity2dInPlan alignment2d = null;
-                alignment2d = (KSJ.SDK.CivilCorridor.LinearEntityTools.GetLinearEntityFromName(r.route_name, Model) as LinearEntity2dInPlan);
+                LinearEntity2dInPlan alignment2d = KSJ.SDK.CivilCorridor.LinearEntityTools.GetLinearEntityFromName(r.route_name, Model) as LinearEntity2dInPlan;
                 if (alignment2d == null)
                     return;
                 #endregion
@@ -296,7 +291,7 @@ namespace milavan.BIMDesign.PreStation
             DPoint2d minPoint = DPoint2d.Zero;
             // More than three points left of the centerline marks a left component, so the
             // leftmost point, first after sorting by X, is its upper-left corner offset.
-            var lst1 = lstPoints.FindAll(p => p.X < 0).ToList();
+            var lst1 = lstPoints.FindAll(p => p.X < 0);
             if (lst1.Count > 3)
             {
                 minPoint = lstPoints[0];
@@ -309,7 +304,7 @@ namespace milavan.BIMDesign.PreStation
             DPoint2d maxPoint = DPoint2d.Zero;
             // Otherwise more than three points right of center means the rightmost point, last
             // after sorting, is used; with neither, both offsets stay zero.
-            var lst2 = lstPoints.FindAll(p => p.X > 0).ToList();
+            var lst2 = lstPoints.FindAll(p => p.X > 0);
             if (lst2.Count > 3)
             {
                 maxPoint = lstPoints[lstPoints.Count - 1];
@@ -334,7 +329,7 @@ namespace milavan.BIMDesign.PreStation
                 ITLComponent component = components[i];
                 List<DPoint2d> lstPoints = this.GetITLComponentAllPointsSorted(itlTemp, component);
 
-                var lst1 = lstPoints.FindAll(p => p.X < 0).ToList();
+                var lst1 = lstPoints.FindAll(p => p.X < 0);
                 // The left test is checked before the right one, so the first component in the
                 // array that matches the requested side is returned; null if none does.
                 if (lst1.Count > 3 && eLocation == CavityLeftSide.Left)
@@ -342,7 +337,7 @@ namespace milavan.BIMDesign.PreStation
                     return component;//左侧组件
                 }
 
-                var lst2 = lstPoints.FindAll(p => p.X > 0).ToList();
+                var lst2 = lstPoints.FindAll(p => p.X > 0);
                 if (lst2.Count > 3 && eLocation == CavityLeftSide.Right)
                 {
                     return component;//右侧组件
@@ -401,8 +396,7 @@ namespace milavan.BIMDesign.PreStation
                 target.X *= -1; target.Y *= -1; target.Z *= -1;
             }
             // The rotation takes the cell's local X axis onto that direction.
-            matrix3d = ComApp.Matrix3dFromRotationBetweenVectors(ref pstart, ref target);
-            return matrix3d;
+            return ComApp.Matrix3dFromRotationBetweenVectors(ref pstart, ref target);
 
         }
 
@@ -420,13 +414,13 @@ namespace milavan.BIMDesign.PreStation
             #region 工作半径分别计算
             if (auxiliaryCavity.position.ToUpper() == "L")
             {
-                workRadiusH = (double)auxiliaryCavity.Horizontal_dis.Value;
-                workRadiusV = (double)auxiliaryCavity.vertical_dis.Value;
+                workRadiusH = auxiliaryCavity.Horizontal_dis.Value;
+                workRadiusV = auxiliaryCavity.vertical_dis.Value;
             }
             else
             {
-                workRadiusH = (double)auxiliaryCavity.Horizontal_dis.Value;
-                workRadiusV = (double)auxiliaryCavity.vertical_dis.Value;
+                workRadiusH = auxiliaryCavity.Horizontal_dis.Value;
+                workRadiusV = auxiliaryCavity.vertical_dis.Value;
             }
             #endregion
             #endregion
@@ -444,22 +438,18 @@ namespace milavan.BIMDesign.PreStation
                 // raised by the vertical distance.
                 DPoint3d pHeKou = AlignmentUtil.GetPointAtThreeDSpace(this.mWorkAlignment, sta, workRadiusH);
 
-                DPoint3d pCenter = AlignmentUtil.GetPointAtThreeDSpace(this.mWorkAlignment, sta, 0);
-                var hhh = pHeKou.DistanceXY(pCenter);
                 pHeKou.Z = pHeKou.Z + workRadiusV;
-                Point3d origin = ComApp.Point3dFromXYZ(pHeKou.X, pHeKou.Y, pHeKou.Z);
                 bool left = true;
                 if (auxiliaryCavity.position.ToUpper() == "R")
                 {
                     left = false;
                 }
                 var matrix3 = GetMatrix(this.mWorkAlignment, sta, left);
-                DPoint3d DorigAu = new DPoint3d(origin.X, origin.Y, origin.Z);
                 DMatrix3d DMatrix = new DMatrix3d(matrix3.RowX.X, matrix3.RowX.Y, matrix3.RowX.Z, matrix3.RowY.X, matrix3.RowY.Y, matrix3.RowY.Z, matrix3.RowZ.X, matrix3.RowZ.Y, matrix3.RowZ.Z);
                 DPoint3d DScale = new DPoint3d(1, 1, 1);
 
                 #region 3、放置数据库中获取的辅助洞室底图
-                var ekid = KSJCell.PlaceCellFromLib(auxiliaryCavity.cavern_drawing_number, DorigAu, DMatrix, DScale, false, cavityPath);
+                var ekid = KSJCell.PlaceCellFromLib(auxiliaryCavity.cavern_drawing_number, pHeKou, DMatrix, DScale, false, cavityPath);
                 return Session.Instance.GetActiveDgnModel().FindElementById((ElementId)ekid);
                 #endregion
 
@@ -520,24 +510,24 @@ namespace milavan.BIMDesign.PreStation
             // Surfaces are sorted by the text before the first underscore in their name. Names
             // that are empty or have no underscore are skipped, so a name like 初支内轮廓_1 lands in
             // the 初支内轮廓 group.
-            foreach (var surf in ((GeometricComponent)mcor).SurfaceEntityNameSet.GetEntities().ToList())
+            foreach (var surf in mcor.SurfaceEntityNameSet.GetEntities().ToList())
             {
-                if (string.IsNullOrEmpty(((NamedEntity)surf).Name))
+                if (string.IsNullOrEmpty(surf.Name))
                     continue;
-                if (!((NamedEntity)surf).Name.Contains("_"))
+                if (!surf.Name.Contains("_"))
                     continue;
-                string strSurfaceName = ((NamedEntity)surf).Name.Split('_')[0];
+                string strSurfaceName = surf.Name.Split('_')[0];
 
                 if (strSurfaceName == "初支内轮廓")
                 {
                     lstSurfaceChuzhi.Add(surf);
-                    ((GeometricEntity)surf).GeometryClass = GeometryClass.Construction;
+                    surf.GeometryClass = GeometryClass.Construction;
                     objectSpace.PersistChanges(surf);
                 }
                 else if (strSurfaceName == "二衬内轮廓")
                 {
                     lstSurfaceErchen.Add(surf);
-                    ((GeometricEntity)surf).GeometryClass = GeometryClass.Construction;
+                    surf.GeometryClass = GeometryClass.Construction;
                     objectSpace.PersistChanges(surf);
                 }
                 else if (strSurfaceName == "初支拱墙" || strSurfaceName == "二衬拱墙" )
@@ -683,8 +673,7 @@ namespace milavan.BIMDesign.PreStation
             List<DPoint3d> pts = new List<DPoint3d>();
             foreach (var p in Header.Point.ToList())
             {
-                DPoint3d dp = new DPoint3d();
-                dp = DPoint3d.FromXYZ(p.X, p.Y, p.Z);
+                DPoint3d dp = DPoint3d.FromXYZ(p.X, p.Y, p.Z);
                 // Mesh points are in units of resolution and are divided by units per meter so the
                 // civil mesh is in meters; for example, with 10000 units per meter, a point at X =
                 // 25000 becomes 2.5.
@@ -746,7 +735,6 @@ namespace milavan.BIMDesign.PreStation
 
         public Element MeshSubtractOp(Element elCut, Element elBeCut)
         {
-            Element resEle = null;
             Element eclone = null, cloneBeCut = null;
             try
             {
@@ -800,7 +788,7 @@ namespace milavan.BIMDesign.PreStation
                 cloneBeCut?.DeleteFromModel();
                 throw;
             }
-            return resEle;
+            return null;
         }
         /// <summary>
         /// 辅助洞室放置点位左侧还是右侧
