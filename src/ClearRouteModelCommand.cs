@@ -84,9 +84,9 @@ namespace milavan.BIMDesign.PreStation
         /// </summary>
         private void ClearDBRouteDL(string route_code)
         {
-            DB.route_dl dldl = new DB.route_dl();
+            DB.route_dl routeDL = new DB.route_dl();
             string strWhere = string.Format("route_code = '{0}' ", route_code?.Replace("'", "''"));
-            System.Data.DataSet ds = dldl.GetList(strWhere);
+            System.Data.DataSet ds = routeDL.GetList(strWhere);
             if (null == ds || null == ds.Tables || ds.Tables.Count == 0)
             {
                 return;
@@ -94,7 +94,7 @@ namespace milavan.BIMDesign.PreStation
 
             foreach (System.Data.DataRow item in ds.Tables[0].Rows)
             {
-                dldl.Delete(item["route_dl_code"].ToString());
+                routeDL.Delete(item["route_dl_code"].ToString());
             }
         }
 
@@ -115,10 +115,9 @@ namespace milavan.BIMDesign.PreStation
         }
 
         /// <summary>
-        /// Despite the name, this clears the intersection-point (curve) rows, not the gradient
-        /// rows.
+        /// Clears the intersection-point (curve) rows.
         /// </summary>
-        private void ClearDBRouteSlopeJD(string route_code)
+        private void ClearDBRouteJD(string route_code)
         {
             DB.route_jd routeJD = new DB.route_jd();
             string strWhere = string.Format("route_code = '{0}' ", route_code?.Replace("'", "''"));
@@ -168,7 +167,7 @@ namespace milavan.BIMDesign.PreStation
                 ClearDBRoute(NavigateFile.milavanCode, NavigateRP.milavanCode);
                 ClearDBRouteDL(NavigateFile.milavanCode);
                 ClearDBRouteSlope(NavigateFile.milavanCode);
-                ClearDBRouteSlopeJD(NavigateFile.milavanCode);
+                ClearDBRouteJD(NavigateFile.milavanCode);
             }
             catch (Exception ex)
             {

@@ -198,8 +198,8 @@ namespace milavan.BIMDesign.PreStation
             BMRoute_Data bmRoute = null;
             List<BMRoute_JDData> bmRouteJD = null;//交点参数数据
             List<BMRoute_DlData> bmRouteDL = null;
-            List<BMRoute_SlopeData> bmRouteDSlope = null;
-            ExportBMRoute_Data.GetExportBMRoute_Data(this.AlignmentElementInPlan, KSJ.SDK.KSJApplication.ActiveObjectSpace, out bmRoute, out bmRouteJD, out bmRouteDL, out bmRouteDSlope);
+            List<BMRoute_SlopeData> bmRouteSlope = null;
+            ExportBMRoute_Data.GetExportBMRoute_Data(this.AlignmentElementInPlan, KSJ.SDK.KSJApplication.ActiveObjectSpace, out bmRoute, out bmRouteJD, out bmRouteDL, out bmRouteSlope);
             // When the route insert fails this returns an empty string, and no child rows are
             // written.
             string route_code = ConverToDBRoute(milavan.BIMDesign.UI.ProjectManager.Instance.ActiveProjectCode, milavan.BIMDesign.UI.ProjectManager.Instance.ActiveRailPointCode, bmRoute);
@@ -207,7 +207,7 @@ namespace milavan.BIMDesign.PreStation
                 return;
             ConverToDBRouteJD(route_code, bmRouteJD);           
             ConverToDBRouteDL(route_code, bmRouteDL);
-            ConverToDBRouteSlope(route_code, bmRouteDSlope);
+            ConverToDBRouteSlope(route_code, bmRouteSlope);
         }
 
         /// <summary>
@@ -259,20 +259,20 @@ namespace milavan.BIMDesign.PreStation
             }          
         }
 
-        private void ConverToDBRouteSlope(string route_code, List<BMRoute_SlopeData> bmRouteSlpoe)
+        private void ConverToDBRouteSlope(string route_code, List<BMRoute_SlopeData> bmRouteSlope)
         {
-            foreach (BMRoute_SlopeData o in bmRouteSlpoe)
+            foreach (BMRoute_SlopeData slopeData in bmRouteSlope)
             {
                 DB.route_slope routeSlope = new DB.route_slope();
                 routeSlope.route_slope_code = Guid.NewGuid().ToString();
                 routeSlope.route_code = route_code;
-                routeSlope.station = o._station;
+                routeSlope.station = slopeData._station;
                 // Stored as a percentage; a source value of 0.012 is saved as 1.2.
-                routeSlope.slope = o._slope * 100;
+                routeSlope.slope = slopeData._slope * 100;
 
-                routeSlope.length = o._length;
-                routeSlope.no = o._no;
-                routeSlope.radius = o._radius;
+                routeSlope.length = slopeData._length;
+                routeSlope.no = slopeData._no;
+                routeSlope.radius = slopeData._radius;
 
                 // As with the chainage breaks, a failure stops the loop and earlier rows stay
                 // saved.
