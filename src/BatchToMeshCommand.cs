@@ -45,7 +45,7 @@ namespace milavan.BIMDesign.PreStation
         /// Chooses between a recursive folder scan and a top-level only scan. It is stored under
         /// the property name "IsPlaceDeck".
         /// </summary>
-        private BoolEntryDescriptor mchild;
+        private BoolEntryDescriptor mSubFoldersEntry;
 
         List<string> filePathList = new List<string>();
         #endregion 成员变量
@@ -81,7 +81,7 @@ namespace milavan.BIMDesign.PreStation
                                                   EntryDescriptorUIFeatures.TypeSpecificButton | EntryDescriptorUIFeatures.Locatable);
 
             // 子文件夹
-            mchild = base.AddBoolEntry("IsPlaceDeck", "是否包含子文件夹", new BoolEntry(true), EntryDescriptorUIFeatures.Lockable);
+            mSubFoldersEntry = base.AddBoolEntry("IsPlaceDeck", "是否包含子文件夹", new BoolEntry(true), EntryDescriptorUIFeatures.Lockable);
 
         }
 
@@ -142,9 +142,9 @@ namespace milavan.BIMDesign.PreStation
             IECInstance extendedType = ECPropertyPane.CreateExtendedType(type.ToString());
             ECPropertyPane.SetExtendedTypeTypeConverter(extendedType, typeof(ECStringEntryTypeConverter));
             ECPropertyPane.SetExtendedTypeWinFormUIEditor(extendedType, type);
-            IECProperty byName = base.PropertiesInstance["FilePath"].Property;
-            if (byName != null)
-                ECPropertyPane.SetExtendedType(byName, extendedType);
+            IECProperty filePathProperty = base.PropertiesInstance["FilePath"].Property;
+            if (filePathProperty != null)
+                ECPropertyPane.SetExtendedType(filePathProperty, extendedType);
             return base.CreateUIControl(filter, menuProvider);
         }
 
@@ -205,7 +205,7 @@ namespace milavan.BIMDesign.PreStation
             List<string> filePathList = new List<string>();
 
             //是否选择子文件夹
-            if (mchild.Value == true)
+            if (mSubFoldersEntry.Value == true)
             {
                 filePathList = GetAllSubFiles(mFilePathEntry.Value);
             }

@@ -249,16 +249,16 @@ namespace milavan.BIMDesign.PreStation
 
             // The navigation file entries already recorded for this discipline at the site. A
             // model's code is matched against them to set its Created flag.
-            var ls = ProjectManager.Instance.ActiveRailPoint.GetNavFileObjectFromCivilType(CivilType);
-            if (ls != null && ls.Count > 0)
+            var navFiles = ProjectManager.Instance.ActiveRailPoint.GetNavFileObjectFromCivilType(CivilType);
+            if (navFiles != null && navFiles.Count > 0)
             {
                 foreach (var item in mModelBases)
                 {
                     // The lookup matches on milavanCode only; when no entries exist, Created
                     // stays as each model set it.
-                    var sa = ls.Find(arg => arg.milavanCode == item.milavanCode);
+                    var navFile = navFiles.Find(arg => arg.milavanCode == item.milavanCode);
                     //设置文件是否已创建
-                    item.Created = sa != null;
+                    item.Created = navFile != null;
                 }
             }
         }

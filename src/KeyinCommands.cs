@@ -68,7 +68,7 @@ namespace milavan.BIMDesign.PreStation
         /// </summary>
         /// <param name="civilType"></param>
         /// <returns></returns>
-        public static bool CheckActiveOpenFileVaild(EBDEnum.CivilTypes civilType, string prompt = "")
+        public static bool CheckActiveOpenFileValid(EBDEnum.CivilTypes civilType, string prompt = "")
         {
             // The active file name is compared with the files the site has recorded for the
             // discipline. Opening any other file blocks the import commands.
@@ -136,7 +136,7 @@ namespace milavan.BIMDesign.PreStation
             {
                 return;
             }
-            if (CheckActiveOpenFileVaild(EBDEnum.CivilTypes.Route))
+            if (CheckActiveOpenFileValid(EBDEnum.CivilTypes.Route))
             {
                 //不采用模型空间标注比例
                 Settings.UseAnnotationScale = false;
@@ -235,7 +235,7 @@ namespace milavan.BIMDesign.PreStation
             {
                 return;
             }
-            if (CheckActiveOpenFileVaild(EBDEnum.CivilTypes.Subgrade))
+            if (CheckActiveOpenFileValid(EBDEnum.CivilTypes.Subgrade))
             {
                 var comm = new ImprtSubgradeModelCommand();
                 comm.Install();
@@ -283,7 +283,7 @@ namespace milavan.BIMDesign.PreStation
             {
                 return;
             }
-            if (CheckActiveOpenFileVaild(EBDEnum.CivilTypes.Bridge))
+            if (CheckActiveOpenFileValid(EBDEnum.CivilTypes.Bridge))
             {
                 //切换至三维模型
                 KSJView.MakeThreeDViewActive();
@@ -341,7 +341,7 @@ namespace milavan.BIMDesign.PreStation
             {
                 return;
             }
-            if (CheckActiveOpenFileVaild(EBDEnum.CivilTypes.Tunnel))
+            if (CheckActiveOpenFileValid(EBDEnum.CivilTypes.Tunnel))
             {
                 //切换至三维模型
                 KSJView.MakeThreeDViewActive();
@@ -391,7 +391,7 @@ namespace milavan.BIMDesign.PreStation
         /// </summary>
         /// <param name="unparsed"></param>
         [KSJ.SDK.Command.KSJKeyinCommandAttribute("TrackRailToMesh")]
-        public static void ImportTraclRailModel(string unparsed)
+        public static void ImportTrackRailModel(string unparsed)
         {
             if (!ProjectManager.Instance.CheckActiveProject(true))
             {
@@ -399,7 +399,7 @@ namespace milavan.BIMDesign.PreStation
             }
             // Rail and subgrade imports install their commands without the 3D model check that
             // bridge, tunnel and sleeper imports perform.
-            if (CheckActiveOpenFileVaild(EBDEnum.CivilTypes.TrackRail))
+            if (CheckActiveOpenFileValid(EBDEnum.CivilTypes.TrackRail))
             {
                 var comm = new ImprtTrackRailModelCommand();
                 comm.Install();
@@ -447,7 +447,7 @@ namespace milavan.BIMDesign.PreStation
             {
                 return;
             }
-            if (CheckActiveOpenFileVaild(EBDEnum.CivilTypes.TrackSleeper))
+            if (CheckActiveOpenFileValid(EBDEnum.CivilTypes.TrackSleeper))
             {
                 //切换至三维模型
                 KSJView.MakeThreeDViewActive();
@@ -505,7 +505,7 @@ namespace milavan.BIMDesign.PreStation
             {
                 return;
             }
-            if (CheckActiveOpenFileVaild(EBDEnum.CivilTypes.railway_station))
+            if (CheckActiveOpenFileValid(EBDEnum.CivilTypes.railway_station))
             {
                 //切换至三维模型
                 KSJView.MakeThreeDViewActive();
